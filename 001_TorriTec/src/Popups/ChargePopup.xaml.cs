@@ -1,0 +1,131 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using System.Threading.Tasks;
+
+namespace TorriTec.Popups
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ChargePopup : PopupPage
+    {
+        TaskCompletionSource<string> _tcs;
+
+        public ChargePopup(string title, string message, string banknames)
+        {
+            InitializeComponent();
+
+            if (App.IsShowPopup)
+                PopupNavigation.Instance.PopAsync(true);
+            else
+            {
+                if (!string.IsNullOrEmpty(title))
+                {
+                    LabelTitle.Text = title;
+                    LabelTitle.IsVisible = true;
+                }
+                if (!string.IsNullOrEmpty(message))
+                {
+                    LabelMessage.Text = message;
+                    LabelMessage.IsVisible = true;
+                }
+
+                var bankNames = banknames.Split(',');
+                foreach (var bankName in bankNames)
+                {
+                    if (bankName == "BankSadad")
+                        BankSadad.IsVisible = true;
+                    else if (bankName == "BankMellat")
+                        BankMellat.IsVisible = true;
+                    else if (bankName == "BankIkc")
+                    {
+                        BankIkc.IsVisible = true;
+                        SplitLineBankIkc.IsVisible = true;
+                    }
+                    else if (bankName == "BankCartToCart")
+                    {
+                        BankCartToCart.IsVisible = true;
+                        SplitLineBottom.IsVisible = true;
+                    }
+                }
+
+                if (bankNames.Length >= 2)
+                {
+                    SplitLine.IsVisible = true;
+                }
+            }
+        }
+
+        public async Task<string> Show()
+        {
+            // create a new TaskCompletionSource object
+            _tcs = new TaskCompletionSource<string>();
+            if (App.IsShowPopup)
+                await _tcs.Task;
+
+            // show the custom popup page
+            await PopupNavigation.Instance.PushAsync(this, true);
+            App.IsShowPopup = true;
+
+            // when returned the TaskCompletionSource object return the result of the task
+            return await _tcs.Task;
+        }
+
+        async void BankSadad_Clicked(object sender, System.EventArgs args)
+        {
+            await PopupNavigation.Instance.PopAsync(true);
+            App.IsShowPopup = false;
+            // set the task result
+            _tcs?.SetResult("BankSadad");
+        }
+
+        async void BankMellat_Clicked(object sender, System.EventArgs args)
+        {
+            await PopupNavigation.Instance.PopAsync(true);
+            App.IsShowPopup = false;
+            // set the task result
+            _tcs?.SetResult("BankMellat");
+        }
+
+        async void BankIkc_Clicked(object sender, System.EventArgs args)
+        {
+            await PopupNavigation.Instance.PopAsync(true);
+            App.IsShowPopup = false;
+            // set the task result
+            _tcs?.SetResult("BankIkc");
+        }
+
+        async void BankCartToCart_Clicked(object sender, System.EventArgs args)
+        {
+            await PopupNavigation.Instance.PopAsync(true);
+            App.IsShowPopup = false;
+            // set the task result
+            _tcs?.SetResult("BankCartToCart");
+        }
+
+        async void OnClose(object sender, System.EventArgs args)
+        {
+            await PopupNavigation.Instance.PopAsync(true);
+            App.IsShowPopup = false;
+            // set the task result
+            _tcs?.SetResult("");
+        }
+
+        protected override bool OnBackgroundClicked()
+        {
+            App.IsShowPopup = false;
+            // set the task result
+            _tcs?.SetResult("");
+            return base.OnBackgroundClicked();
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            App.IsShowPopup = false;
+            // set the task result
+            _tcs?.SetResult("");
+            return base.OnBackButtonPressed();
+        }
+    }
+}

@@ -1,0 +1,93 @@
+using System;
+using System.Net.Http;
+using System.Text;
+using System.IO;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using TorriTec.Popups;
+
+namespace TorriTec.Services
+{
+    public class RestClient
+    {
+        private readonly HttpClient client = new HttpClient
+        {
+            BaseAddress = new Uri(App.ResourceUrl ?? ""),
+        };
+
+        private bool IsShowNoInternet = false;
+        public RestClient()
+        {
+            int VERSION = (int)Xamarin.Forms.Application.Current.Resources["Version"];
+            client.DefaultRequestHeaders.Remove("X-Version");
+            client.DefaultRequestHeaders.Add("X-Version", VERSION.ToString());
+        }
+        public async void NoInternetMsg()
+        {
+            if (!IsShowNoInternet)
+            {
+                IsShowNoInternet = true;
+                await new DisplayAlertPopup("خطای عدم وجود اینترنت", "لطفاً ارتباط اینترنتی خود را بررسی نمائید!", "بله متوجه شدم", "", 1).Show();
+                IsShowNoInternet = false;
+            }
+        }
+
+        public async Task<TOut> ClientPostAsync<TIn, TOut>(string funcname, TIn sq) where TOut : new()
+        {
+            try
+            {
+                client.DefaultRequestHeaders.Remove("X-MFUNC");
+                client.DefaultRequestHeaders.Add("X-MFUNC", funcname);
+                client.DefaultRequestHeaders.Remove("X-Token");
+                client.DefaultRequestHeaders.Add("X-Token", App.XToken);
+                var response = await client.PostAsync(App.ResourceMap, new StringContent(JsonConvert.SerializeObject(sq), Encoding.UTF8, "application/json"));
+                if (response.IsSuccessStatusCode)
+                {
+                    var content = await response.Content.ReadAsStringAsync();
+                    return await Task.Run(() => JsonConvert.DeserializeObject<TOut>(content));
+                }
+                else
+                    response.Dispose();
+            }
+            catch (Exception)
+            {
+
+            }
+            NoInternetMsg();
+            return await Task.Run(() => JsonConvert.DeserializeObject<TOut>(""));
+        }
+        public async Task<TOut> ClientPicUploadAsync<TOut>(string funcname, string FileUrl) where TOut : new()
+        {
+            try
+            {
+                client.DefaultRequestHeaders.Remove("X-MFUNC");
+                client.DefaultRequestHeaders.Add("X-MFUNC", funcname);
+                client.DefaultRequestHeaders.Remove("X-Token");
+                client.DefaultRequestHeaders.Add("X-Token", App.XToken);
+
+                byte[] upfilebytes = File.ReadAllBytes(FileUrl);
+                MultipartFormDataContent Dcont = new MultipartFormDataContent();
+
+                ByteArrayContent baContent = new ByteArrayContent(upfilebytes);
+                Dcont.Add(baContent, "File", Path.GetFileName(FileUrl));
+
+
+                var response = await client.PostAsync(App.ResourceMap, Dcont);
+                
+                if (response.IsSuccessStatusCode)
+                {
+                    var content = await response.Content.ReadAsStringAsync();
+                    return await Task.Run(() => JsonConvert.DeserializeObject<TOut>(content));
+                }
+                else
+                    response.Dispose();
+            }
+            catch (Exception)
+            {
+
+            }
+            NoInternetMsg();
+            return await Task.Run(() => JsonConvert.DeserializeObject<TOut>(""));
+        }
+    }
+}
