@@ -179,6 +179,7 @@ namespace TorriTec
                             return VideoGrid;
                         })
                     };
+                    IndicatorView indicatorView;
                     var SlideView = new CarouselView()
                     {
                         ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Horizontal)
@@ -188,7 +189,7 @@ namespace TorriTec
                             ItemSpacing = 0
                         },
                         ItemTemplate =  pageTemplateSelector,
-                        IndicatorView = new IndicatorView()
+                        IndicatorView = indicatorView = new IndicatorView()
                         {
                             HorizontalOptions = LayoutOptions.CenterAndExpand,
                             VerticalOptions = LayoutOptions.End,
@@ -217,7 +218,7 @@ namespace TorriTec
                         {
                             LoadingImg,
                             SlideView,
-                            SlideView.IndicatorView,
+                            indicatorView,
                             NewImg,
                             ChargeImg,
                             FestivalImg

@@ -32,7 +32,7 @@ namespace TorriTec.Services
             }
         }
 
-        public async Task<TOut> ClientPostAsync<TIn, TOut>(string funcname, TIn sq) where TOut : new()
+        public async Task<TOut> ClientPostAsync<TIn, TOut>(string funcname, TIn sq = default) where TOut : new()
         {
             try
             {

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using TorriTec.Converter;
 using TorriTec.Models;
 using TorriTec.Services;
-using TorriTec.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
