@@ -1,0 +1,87 @@
+// Stand-in for Xamarin.CommunityToolkit: Xamarin.CommunityToolkit.UI.Views.Expander, a Header that is always
+// shown and a Content shown only while IsExpanded; a tap on the Header toggles IsExpanded. The stand-in
+// phone draws no frames, so the animation settings are kept as set and the change is immediate.
+using Xamarin.Forms;
+
+namespace Xamarin.CommunityToolkit.UI.Views
+{
+    public class Expander : StackLayout
+    {
+        public static readonly BindableProperty HeaderProperty =
+            BindableProperty.Create(nameof(Header), typeof(View), typeof(Expander),
+                propertyChanged: (b, o, n) => ((Expander)b).OnHeaderChanged((View)o, (View)n));
+
+        public static readonly BindableProperty ContentProperty =
+            BindableProperty.Create(nameof(Content), typeof(View), typeof(Expander),
+                propertyChanged: (b, o, n) => ((Expander)b).OnContentChanged((View)o, (View)n));
+
+        public static readonly BindableProperty IsExpandedProperty =
+            BindableProperty.Create(nameof(IsExpanded), typeof(bool), typeof(Expander), false,
+                propertyChanged: (b, o, n) => ((Expander)b).ShowContent());
+
+        readonly TapGestureRecognizer headerTap = new TapGestureRecognizer();
+
+        public Expander()
+        {
+            Spacing = 0;
+            headerTap.Tapped += (s, e) => IsExpanded = !IsExpanded;
+        }
+
+        public View Header
+        {
+            get => (View)GetValue(HeaderProperty);
+            set => SetValue(HeaderProperty, value);
+        }
+
+        public View Content
+        {
+            get => (View)GetValue(ContentProperty);
+            set => SetValue(ContentProperty, value);
+        }
+
+        public bool IsExpanded
+        {
+            get => (bool)GetValue(IsExpandedProperty);
+            set => SetValue(IsExpandedProperty, value);
+        }
+
+        public Easing ExpandAnimationEasing { get; set; }
+
+        public Easing CollapseAnimationEasing { get; set; }
+
+        public uint ExpandAnimationLength { get; set; }
+
+        public uint CollapseAnimationLength { get; set; }
+
+        void OnHeaderChanged(View oldHeader, View newHeader)
+        {
+            if (oldHeader != null)
+            {
+                oldHeader.GestureRecognizers.Remove(headerTap);
+                Children.Remove(oldHeader);
+            }
+            if (newHeader != null)
+            {
+                newHeader.GestureRecognizers.Add(headerTap);
+                Children.Insert(0, newHeader);
+            }
+        }
+
+        void OnContentChanged(View oldContent, View newContent)
+        {
+            if (oldContent != null)
+                Children.Remove(oldContent);
+            if (newContent != null)
+            {
+                Children.Add(newContent);
+                ShowContent();
+            }
+        }
+
+        void ShowContent()
+        {
+            if (Content != null)
+                Content.IsVisible = IsExpanded;
+        }
+    }
+}
