@@ -14,6 +14,7 @@ using Android.App;
 using Android.Graphics;
 using Android.Renderscripts;
 
+[assembly: Dependency(typeof(TorriTec.Droid.IDownloaderRender))]
 namespace TorriTec.Droid
 {
     /// <summary>

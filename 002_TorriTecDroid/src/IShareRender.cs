@@ -7,7 +7,7 @@ using TorriTec.Droid;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
-
+[assembly: Dependency(typeof(IShareRender))]
 namespace TorriTec.Droid
 {
     /// <summary>

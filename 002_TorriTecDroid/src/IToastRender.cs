@@ -2,6 +2,7 @@ using Android.Widget;
 using TorriTec.Droid;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(IToastRender))]
 namespace TorriTec.Droid
 {
     public class IToastRender : IToast

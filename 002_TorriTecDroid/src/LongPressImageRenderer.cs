@@ -6,6 +6,7 @@ using Xamarin.Forms.Platform.Android;
 using Android.Views;
 using System.Windows.Input;
 
+[assembly: ExportRenderer(typeof(TorriTec.LongPressImage), typeof(LongPressImageRenderer))]
 namespace TorriTec.Droid
 {
     /// <summary>

@@ -51,7 +51,7 @@ namespace TorriTec.Droid
                     {
                         // NLastVersion holds the highest version already announced, so each
                         // release is notified once; "0" means none yet.
-                        string myLastVersion = Preferences.Get("NLastVersion", "0");
+                        int myLastVersion = Preferences.Get("NLastVersion", 0);
                         if (getItems.LastVersion > System.Convert.ToInt32(myLastVersion))
                         {
                             var notificationManager = Xamarin.Forms.DependencyService.Get<INotificationManager>();

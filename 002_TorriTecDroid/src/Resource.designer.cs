@@ -1,5 +1,27 @@
 namespace TorriTec.Droid {
     public partial class Resource {
+        public partial class Drawable {
+            
+            public const int notification_icon_background = 2131230720;
+            
+            static Drawable() {
+                Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Drawable() {
+            }
+        }
+        public partial class Mipmap {
+            
+            public const int icon = 2131623936;
+            
+            static Mipmap() {
+                Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Mipmap() {
+            }
+        }
         public partial class Xml {
             
             public const int file_paths = 2131886080;

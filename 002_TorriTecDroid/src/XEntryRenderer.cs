@@ -3,7 +3,7 @@ using Android.Graphics.Drawables;
 using TorriTec.Droid;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: Xamarin.Forms.Dependency(typeof(XEntryRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TorriTec.XEntry), typeof(XEntryRenderer))]
 
 namespace TorriTec.Droid
 {

@@ -5,7 +5,7 @@ using TorriTec.Droid;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
-[assembly: Xamarin.Forms.Dependency(typeof(XFrameRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TorriTec.XFrame), typeof(XFrameRenderer))]
 
 namespace TorriTec.Droid
 {

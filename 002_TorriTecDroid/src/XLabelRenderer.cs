@@ -4,7 +4,7 @@ using Android.Text;
 using TorriTec.Droid;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: Xamarin.Forms.Dependency(typeof(XLabelRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TorriTec.XLabel), typeof(XLabelRenderer))]
 
 namespace TorriTec.Droid
 {

@@ -1,6 +1,8 @@
 using Android.Content;
 using System;
+using TorriTec.Droid;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TorriTec.XPicker), typeof(XPickerRenderer))]
 namespace TorriTec.Droid
 {
     public class XPickerRenderer : Xamarin.Forms.Platform.Android.PickerRenderer

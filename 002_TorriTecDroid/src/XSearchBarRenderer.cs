@@ -4,7 +4,7 @@ using Android.Views;
 using TorriTec.Droid;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: Xamarin.Forms.Dependency(typeof(XSearchBarRenderer))]
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TorriTec.XSearchBar), typeof(XSearchBarRenderer))]
 
 namespace TorriTec.Droid
 {

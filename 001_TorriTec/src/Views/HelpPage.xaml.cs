@@ -18,7 +18,7 @@ namespace TorriTec.Views
 
             Device.BeginInvokeOnMainThread(async () =>
             {
-                LoadPageResponse getresp = await App.rcs.ClientPostAsync<LoadPageRequest, LoadPageResponse>("loadpage", new LoadPageRequest { Pagename = "help" });
+                LoadPageResponse getresp = await App.rcs.ClientPostAsync<LoadPageRequest, LoadPageResponse>("loadpage", new LoadPageRequest { Pagename = "HelpPage" });
 
                 HelpActivityIndicator.IsVisible = false;
                 HelpActivityIndicator.IsRunning = false;
