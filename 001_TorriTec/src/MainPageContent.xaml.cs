@@ -145,7 +145,7 @@ namespace TorriTec {
                         MinimumWidthRequest = 140.0,
                         MinimumHeightRequest = 175
                     };
-                    itemImagetouch.SetBinding(LongPressImage.CommandParameterProperty, new Binding());
+                    itemImagetouch.SetBinding(LongPressImage.CommandParameterProperty, new Binding("."));
                     itemImagetouch.SetBinding(VisualElement.BackgroundColorProperty, new Binding("NotifyR.LongPressCount", BindingMode.Default, new CountToReturnConverter(), "#99eeeeee|#00000000"));
                     itemImagetouch.Tapped += (sender, e) => {
                         if (((sender as LongPressImage).CommandParameter as SearchShopItem) is SearchShopItem item) {

@@ -36,11 +36,12 @@ namespace TorriTec.Services
         {
             try
             {
-                client.DefaultRequestHeaders.Remove("X-MFUNC");
-                client.DefaultRequestHeaders.Add("X-MFUNC", funcname);
-                client.DefaultRequestHeaders.Remove("X-Token");
-                client.DefaultRequestHeaders.Add("X-Token", App.XToken);
-                var response = await client.PostAsync(App.ResourceMap, new StringContent(JsonConvert.SerializeObject(sq), Encoding.UTF8, "application/json"));
+                // The headers go on each request, not on the shared client, so calls that overlap
+                // (the product search runs on a worker thread) keep their own function name.
+                var request = new HttpRequestMessage(HttpMethod.Post, App.ResourceMap) { Content = new StringContent(JsonConvert.SerializeObject(sq), Encoding.UTF8, "application/json") };
+                request.Headers.Add("X-MFUNC", funcname);
+                request.Headers.Add("X-Token", App.XToken);
+                var response = await client.SendAsync(request);
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
@@ -60,10 +61,6 @@ namespace TorriTec.Services
         {
             try
             {
-                client.DefaultRequestHeaders.Remove("X-MFUNC");
-                client.DefaultRequestHeaders.Add("X-MFUNC", funcname);
-                client.DefaultRequestHeaders.Remove("X-Token");
-                client.DefaultRequestHeaders.Add("X-Token", App.XToken);
 
                 byte[] upfilebytes = File.ReadAllBytes(FileUrl);
                 MultipartFormDataContent Dcont = new MultipartFormDataContent();
@@ -72,7 +69,10 @@ namespace TorriTec.Services
                 Dcont.Add(baContent, "File", Path.GetFileName(FileUrl));
 
 
-                var response = await client.PostAsync(App.ResourceMap, Dcont);
+                var request = new HttpRequestMessage(HttpMethod.Post, App.ResourceMap) { Content = Dcont };
+                request.Headers.Add("X-MFUNC", funcname);
+                request.Headers.Add("X-Token", App.XToken);
+                var response = await client.SendAsync(request);
                 
                 if (response.IsSuccessStatusCode)
                 {

@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TorriTec.Tests
+{
+    /// <summary>
+    /// The backend started in-process on a free loopback port, and the app on the stand-in phone, as
+    /// stubs/Phone runs it. Each phone is loaded into its own load context, so every test starts with a
+    /// new phone's memory (Xamarin.Forms, the app's statics, the popup stack), as a new process would.
+    /// </summary>
+    public sealed class Shop : IDisposable
+    {
+        static readonly TextWriter Original = Console.Out;
+        readonly SynchronizationContext context = SynchronizationContext.Current;
+        readonly StringWriter printed = new StringWriter();
+        readonly WebApplication server;
+        object phone;
+        MethodInfo run;
+
+        public string Url { get; }
+        public string Dir { get; } = Path.Combine(Path.GetTempPath(), "torritec-test-" + Guid.NewGuid().ToString("N"));
+        public string Last { get; private set; } = "";
+
+        public Shop()
+        {
+            server = TorriTecServer.Create(0);
+            server.StartAsync().GetAwaiter().GetResult();
+            Url = server.Urls.First() + "/";
+            Console.SetOut(TextWriter.Synchronized(printed));
+        }
+
+        /// <summary>What the phone and the server printed so far ([toast], [browser], [sms] ...).</summary>
+        public string Printed => printed.ToString();
+
+        /// <summary>Starts the app, as the launcher or as the target of a link, and gives its screen.</summary>
+        public string Launch(string link = null)
+        {
+            var context = new PhoneContext();
+            var type = context.LoadFromAssemblyName(new AssemblyName("Phone")).GetType("PhoneSession", true);
+            phone = Activator.CreateInstance(type, Url, Dir);
+            run = type.GetMethod("Run");
+            type.GetMethod("Launch").Invoke(phone, new object[] { link });
+            return Last = (string)type.GetMethod("Screen").Invoke(phone, null);
+        }
+
+        /// <summary>One phone command as typed; gives the screen after it.</summary>
+        public string Run(string command) => Last = (string)run.Invoke(phone, new object[] { command });
+
+        /// <summary>Taps the first line of the last screen that matches; gives the screen after it.</summary>
+        public string Tap(string pattern) => Run("tap " + Line(pattern));
+
+        public string Type(string pattern, string text) => Run("type " + Line(pattern) + " " + text);
+
+        /// <summary>The number of the first line of the last screen that matches the pattern.</summary>
+        public int Line(string pattern)
+        {
+            foreach (var line in Last.Split('\n'))
+            {
+                var m = Regex.Match(line, @"^\s*(\d+) (.*)$");
+                if (m.Success && Regex.IsMatch(m.Groups[2].Value, pattern))
+                    return int.Parse(m.Groups[1].Value);
+            }
+            throw new Xunit.Sdk.XunitException("no line matches " + pattern + " on the screen:\n" + Last);
+        }
+
+        /// <summary>Signs in on the login page with the seed's user and password.</summary>
+        public string SignIn(string user = "sara", string password = "sara12345")
+        {
+            Launch();
+            Type("#EntryUsername", user);
+            Type("#EntryPassword", password);
+            return Tap("#ButtonLogin");
+        }
+
+        public void Dispose()
+        {
+            if (phone != null)
+                Run("quit");
+            Console.SetOut(Original);
+            // The phone made this thread its main thread; the server's shutdown must not wait on it.
+            SynchronizationContext.SetSynchronizationContext(context);
+            Task.Run(() => server.StopAsync()).GetAwaiter().GetResult();
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+
+        sealed class PhoneContext : AssemblyLoadContext
+        {
+            protected override Assembly Load(AssemblyName name)
+            {
+                var path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+                return name.Name.StartsWith("xunit") || !File.Exists(path) ? null : LoadFromAssemblyPath(path);
+            }
+        }
+    }
+}
