@@ -265,6 +265,21 @@ internal sealed class PhoneScreen
         }
         if (items is StructuredItemsView structured2)
             WalkHeaderFooter(structured2.Footer, structured2.FooterTemplate, items, depth);
+        ReachedEnd(items, list.Count);
+    }
+
+    // The screen shows a list to its end, as a user scrolling through it would: the list's "remaining items"
+    // threshold is reached once for each count of items, after this screen is shown.
+    static readonly ConditionalWeakTable<ItemsView, object> endReachedAt = new ConditionalWeakTable<ItemsView, object>();
+
+    static void ReachedEnd(ItemsView items, int count)
+    {
+        if (items.RemainingItemsThreshold < 0 || count == 0)
+            return;
+        if (endReachedAt.TryGetValue(items, out var at) && (int)at == count)
+            return;
+        endReachedAt.AddOrUpdate(items, count);
+        Device.BeginInvokeOnMainThread(items.SendRemainingItemsThresholdReached);
     }
 
     void WalkHeaderFooter(object value, DataTemplate template, ItemsView items, int depth)
