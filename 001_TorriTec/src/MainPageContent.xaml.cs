@@ -427,7 +427,7 @@ namespace TorriTec {
                 foreach (MenuFullItem readitem in getresp.Items) {
                     xpikeritem.Add(new XPickerItem { ID = readitem.ID, Title = "◼️ " + readitem.Title });
                 }
-                object xpickerresult = await new XPickerPopup("گروه بندی محصولات", xpikeritem, "", "لغو").Show();
+                object xpickerresult = await new XPickerPopup("گروه بندی محصولات", xpikeritem, "جستجوی گروه", "لغو").Show();
                 if (xpickerresult != null) {
                     XPickerItem xpres = (XPickerItem)xpickerresult;
                     FastSearch = true;

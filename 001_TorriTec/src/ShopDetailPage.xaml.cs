@@ -148,6 +148,7 @@ namespace TorriTec
                             var pinchGesture = new PinchGestureRecognizer();
                             pinchGesture.PinchUpdated += async (sender, e) =>
                             {
+                                if (e.Status != GestureStatus.Started) return;
                                 MenuSelecteditem = null;
                                 
                                 await Navigation.PushModalAsync(new TorriTec.Views.ImageZoomPage(myimage.Source), false);

@@ -255,9 +255,17 @@ internal sealed class PhoneScreen
                 AddText(items, depth, "(empty) " + Quote(items.EmptyView.ToString()));
         }
         var selectable = items as SelectableItemsView;
+        // A grouped list shows each group's header (made from the group) and then the group's items.
+        var groups = items is GroupableItemsView grouped && grouped.IsGrouped ? list : null;
+        if (groups != null)
+            list = groups.SelectMany(g => Items(g as IEnumerable)).ToList();
         var views = Realize(items, list, items.ItemTemplate);
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0, g = 0, left = 0; i <= list.Count; i++, left--)
         {
+            for (; groups != null && left == 0 && g < groups.Count; left = Items(groups[g++] as IEnumerable).Count)
+                WalkHeaderFooter(groups[g], ((GroupableItemsView)items).GroupHeaderTemplate, items, depth);
+            if (i == list.Count)
+                break;
             bool selected = selectable != null &&
                 (selectable.SelectionMode == SelectionMode.Single && Equals(selectable.SelectedItem, list[i]) ||
                  selectable.SelectionMode == SelectionMode.Multiple && selectable.SelectedItems != null && selectable.SelectedItems.Contains(list[i]));
@@ -522,6 +530,9 @@ internal sealed class PhoneScreen
                 return url.Url;
             case HtmlWebViewSource html:
                 var h = (html.Html ?? "").Replace('\n', ' ').Replace('\r', ' ');
+                // A page that holds a video or picture shows it: its source is what the user sees played.
+                if (System.Text.RegularExpressions.Regex.Match(h, "<(video|img)[^>]*\\ssrc=\"([^\"]*)\"", System.Text.RegularExpressions.RegexOptions.IgnoreCase) is var media && media.Success)
+                    return media.Groups[1].Value.ToLowerInvariant() + " " + System.Net.WebUtility.HtmlDecode(media.Groups[2].Value);
                 return "html " + Quote(h.Length > 60 ? h.Substring(0, 60) + "…" : h);
             case null:
                 return "(blank)";

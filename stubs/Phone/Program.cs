@@ -1,6 +1,7 @@
 // Stand-in for the phone: `dotnet run --project stubs/Phone [-- "<return link>"]` launches the app (with the link
 // as the Intent's data when given), prints the screen, then takes one command a line from standard input
-// (screen, tap N, hold N, type N TEXT, pick N I, back, flyout, wait SECONDS, quit) and prints the screen after each.
+// (screen, tap N, hold N, type N TEXT, pick N I, swipe N [left|right], pinch N, pull N, back, flyout, wait SECONDS,
+// notification N (taps the Nth notification of the shade), quit) and prints the screen after each.
 using System;
 using System.Linq;
 using System.Text;

@@ -14,6 +14,7 @@ namespace TorriTec.Server
         public List<SeedShipping> Shipping { get; set; } = new();
         public List<SeedPayment> Payments { get; set; } = new();
         public List<SeedDiscount> Discounts { get; set; } = new();
+        public List<SeedInvoice> Invoices { get; set; } = new();
         public List<SeedChargeOffer> ChargeOffers { get; set; } = new();
         public List<SeedPMsg> PMsg { get; set; } = new();
         public List<SeedPNotf> PNotf { get; set; } = new();
@@ -112,6 +113,27 @@ namespace TorriTec.Server
         public long MaxPrice { get; set; }
         public long MinBasket { get; set; }
     }
+    /// <summary>An earlier invoice of a seed user that the shop's staff have since moved on (packing, posted, cancelled).</summary>
+    internal class SeedInvoice
+    {
+        public int FID { get; set; }
+        public int UID { get; set; }
+        public int StatusID { get; set; }
+        public int DaysAgo { get; set; }
+        public string NameFamily { get; set; }
+        public string Mobile { get; set; }
+        public int ProvinceID { get; set; }
+        public int CityID { get; set; }
+        public string Address { get; set; }
+        public string PostalCode { get; set; }
+        public int ShippingID { get; set; }
+        public int PaymentID { get; set; }
+        public bool Paid { get; set; }
+        /// <summary>The post's tracking code (CodeRahgiri2), once posted.</summary>
+        public string Tracking { get; set; } = "";
+        public List<SeedInvoiceLine> Lines { get; set; } = new();
+    }
+    internal class SeedInvoiceLine { public int SPID { get; set; } public int Count { get; set; } }
     internal class SeedChargeOffer
     {
         public string Title { get; set; }

@@ -147,6 +147,33 @@ namespace TorriTec.Server
             AddMedia(seed.GroupBoxVideo?.Picture);
             foreach (var u in seed.Users.Where(u => u.Wallet > 0))
                 ledger.Add(new LedgerRow { UID = u.UID, Credit = u.Wallet, Description = "موجودی اولیه کیف پول", At = today.AddDays(-10).AddHours(12) });
+            // earlier invoices, priced as SaveFactor prices them (no discount) and, when paid, settled as Pay settles them
+            foreach (var si in seed.Invoices)
+            {
+                var ship = seed.Shipping.First(x => x.ID == si.ShippingID);
+                var pay = seed.Payments.First(x => x.ID == si.PaymentID);
+                var inv = new Invoice
+                {
+                    FID = si.FID, UID = si.UID, RandomKey = "", PayKey = NewKey(8), StatusID = si.StatusID, NameFamily = si.NameFamily, Mobile = si.Mobile,
+                    ProvinceID = si.ProvinceID, CityID = si.CityID, Address = si.Address, PostalCode = si.PostalCode, SenderName = "", SenderMobile = "",
+                    ShippingID = ship.ID, PaymentID = pay.ID, Postal = ship.Price, Tracking = si.Tracking ?? "", Paid = si.Paid, Added = today.AddDays(-si.DaysAgo).AddHours(11)
+                };
+                foreach (var l in si.Lines)
+                {
+                    var (p, s) = SizeById(l.SPID);
+                    inv.Rows.Add(new InvoiceRow { PID = p.PID, Code = p.Code, SPID = s.SPID, SizeTitle = s.Title, Count = l.Count, Price = p.Price, SalePrice = p.SalePrice, Picture = p.PictureSmall });
+                }
+                inv.Goods = inv.Rows.Sum(x => x.Count * x.Price);
+                inv.SumPrice = inv.Goods + inv.Postal;
+                invoices.Add(inv);
+                int bank = Math.Max(0, Array.IndexOf(BankKeys, pay.Key));
+                if (inv.Paid && pay.Key != "Wallet")
+                    ledger.Add(new LedgerRow { UID = inv.UID, Credit = inv.SumPrice, Description = "پرداخت اینترنتی فاکتور " + inv.FID + " (" + pay.Title + ")", At = inv.Added, FID = inv.FID, BankID = bank });
+                if (inv.Paid)
+                    ledger.Add(new LedgerRow { UID = inv.UID, Debit = inv.SumPrice, Description = "بابت فاکتور " + inv.FID, At = inv.Added, FID = inv.FID, BankID = bank });
+                recipients.RemoveAll(x => x.UID == inv.UID && x.Mobile == inv.Mobile && x.NameFamily == inv.NameFamily && x.Address == inv.Address);
+                recipients.Add(new Recipient { UID = inv.UID, At = inv.Added, NameFamily = inv.NameFamily, Mobile = inv.Mobile, ProvinceID = inv.ProvinceID, CityID = inv.CityID, Address = inv.Address, PostalCode = inv.PostalCode, StatusID = 0 });
+            }
 
             functions = new(StringComparer.OrdinalIgnoreCase)
             {
@@ -477,7 +504,7 @@ namespace TorriTec.Server
         object SearchFinished(Ctx c)
         {
             var p = ProductByCode(c.Req<SearchRequest>()?.Q);
-            return p == null ? null : new { Status = true, Items = new[] { Item(c, p) } };
+            return p == null ? new { Status = false } : (object)new { Status = true, Items = new[] { Item(c, p) } };
         }
 
         object LoadMenuFull(Ctx c) => new { Status = true, Items = seed.Groups.Select(g => new { g.ID, g.Title }).ToList() };
@@ -602,7 +629,7 @@ namespace TorriTec.Server
                 BasketIDs = string.Join(",", pr.Lines.Select(l => l.S.SPID)),
                 BasketCounts = string.Join(",", pr.Lines.Select(l => l.Count)),
                 CountSum = pr.CountSum, DiscountPrice = pr.Discount, PostalPrice = pr.Postal, pr.PostalTitle,
-                pr.SumPrice, SumPriceFinal = pr.Final, SumPriceFinalHorofi = PersianText.Words(pr.Final) + " تومان"
+                pr.SumPrice, SumPriceFinal = pr.Final, SumPriceFinalHorofi = PersianText.Words(pr.Final)
             };
         }
 
@@ -931,6 +958,19 @@ namespace TorriTec.Server
             var name = c.Req<LoadPageRequest>()?.Pagename ?? "";
             var page = seed.Pages.FirstOrDefault(kv => string.Equals(kv.Key, name.Trim(), StringComparison.OrdinalIgnoreCase));
             return page.Key == null ? null : new { Status = true, LoadPageItems = new[] { new { ContentHTML = page.Value } } };
+        }
+
+        /// <summary>The HTML of the seed's page of that name (the rules page the app opens in the browser).</summary>
+        public string PageHtml(string name) => seed.Pages.FirstOrDefault(kv => string.Equals(kv.Key, name, StringComparison.OrdinalIgnoreCase)).Value ?? "";
+
+        /// <summary>The post-tracking page's text for a tracking code given as its digits: the state of the parcel it names.</summary>
+        public string PostTracking(string q)
+        {
+            lock (gate)
+            {
+                var inv = invoices.FirstOrDefault(i => i.Tracking != "" && string.Concat(i.Tracking.Where(char.IsAsciiDigit)) == q);
+                return inv == null ? "کد رهگیری " + q + " یافت نشد" : "مرسوله با کد رهگیری " + inv.Tracking + " : " + StatusTitles[inv.StatusID.ToString()];
+            }
         }
 
         public (byte[] Bytes, string ContentType)? GetMedia(string name)

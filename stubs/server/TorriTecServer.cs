@@ -1,4 +1,4 @@
-// Replaces the shop's backend: the stand-in server (POST /Users/Market.aspx by X-MFUNC, media under /pics/, the pay page /Users/Pay.aspx).
+// Replaces the shop's backend: the stand-in server (POST /Users/Market.aspx by X-MFUNC, media under /pics/, the pay page /Users/Pay.aspx, the post-tracking page /Users/post.aspx, the rules page /Rules.aspx).
 using System.Net;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -77,6 +77,21 @@ public static class TorriTecServer
             ctx.Response.Headers.Location = link;
             ctx.Response.ContentType = "text/plain; charset=utf-8";
             await ctx.Response.WriteAsync(link);
+            return;
+        }
+
+        if (HttpMethods.IsGet(req.Method) && path.Equals("/Users/post.aspx", StringComparison.OrdinalIgnoreCase))
+        {
+            ctx.Response.ContentType = "text/plain; charset=utf-8";
+            await ctx.Response.WriteAsync(shop.PostTracking(req.Query["q"].ToString()));
+            return;
+        }
+
+        if (HttpMethods.IsGet(req.Method) && path.Equals("/Rules.aspx", StringComparison.OrdinalIgnoreCase))
+        {
+            ctx.Response.StatusCode = 200;
+            ctx.Response.ContentType = "text/html; charset=utf-8";
+            await ctx.Response.WriteAsync("<html dir=\"rtl\"><body>" + shop.PageHtml("Rules") + "</body></html>");
             return;
         }
 

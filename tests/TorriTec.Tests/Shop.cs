@@ -32,9 +32,9 @@ namespace TorriTec.Tests
         public string Dir { get; } = Path.Combine(Path.GetTempPath(), "torritec-test-" + Guid.NewGuid().ToString("N"));
         public string Last { get; private set; } = "";
 
-        public Shop()
+        public Shop(string seedFile = null)
         {
-            server = TorriTecServer.Create(0);
+            server = TorriTecServer.Create(0, seedFile);
             server.StartAsync().GetAwaiter().GetResult();
             Url = server.Urls.First() + "/";
             Console.SetOut(TextWriter.Synchronized(printed));

@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 namespace TorriTec.Views
 {
     /// <summary>
-    /// Shows the help page that the server keeps under the name "help" (X-MFUNC "loadpage").
+    /// Shows the help page that the server keeps under the name "HelpPage" (X-MFUNC "loadpage").
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HelpPage : ContentPage

@@ -92,7 +92,7 @@ namespace TorriTec.Views
                 EntrySurName.Focus();
                 return;
             }
-            if (!string.IsNullOrEmpty(EntryTelphone.Text) && !Lg.Checkmobile(EntryTelphone.Text))
+            if (!string.IsNullOrEmpty(EntryTelphone.Text) && !System.Text.RegularExpressions.Regex.IsMatch(EntryTelphone.Text, "^0[0-9]{10}$"))
             {
                 await new DisplayAlertPopup("توجه", "لطفاً شماره تلفن را با پیش شماره به دقت وارد نمائید!", "بله متوجه شدم", "", 1).Show();
                 EntryTelphone.Focus();

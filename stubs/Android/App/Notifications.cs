@@ -1,6 +1,6 @@
 // Stand-in for Android.App.NotificationManager, Notification, NotificationChannel, PendingIntent and
 // their enums (Mono.Android): a posted notification is shown on the stand-in phone as
-// `[notification] title: message`.
+// `[notification] title: message` and stays in the shade, where a tap (Tap) sends its content intent.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -53,6 +53,9 @@ namespace Android.App
 
         internal Intent Intent { get; }
 
+        // As Android does for the app: the activity is started with the intent it was made with.
+        internal void Send() => Application.Context.StartActivity(Intent);
+
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
             return new PendingIntent(intent);
@@ -62,6 +65,8 @@ namespace Android.App
     public class NotificationManager : Java.Lang.Object
     {
         readonly Dictionary<string, NotificationChannel> channels = new Dictionary<string, NotificationChannel>();
+        // The shade: the shown notifications by id, in the order they were first posted.
+        readonly List<KeyValuePair<int, Notification>> shade = new List<KeyValuePair<int, Notification>>();
 
         internal static NotificationManager Instance { get; } = new NotificationManager();
 
@@ -76,6 +81,21 @@ namespace Android.App
             if (!channels.ContainsKey(notification.ChannelId))
                 return;
             Phone.Show("[notification]", notification.Title + ": " + notification.Text);
+            int shown = shade.FindIndex(p => p.Key == id);
+            if (shown >= 0)
+                shade[shown] = new KeyValuePair<int, Notification>(id, notification);
+            else
+                shade.Add(new KeyValuePair<int, Notification>(id, notification));
+        }
+
+        // The user taps notification `number` (1-based, in the shade's order): its content intent is sent.
+        // False when the shade has no such notification.
+        public static bool Tap(int number)
+        {
+            if (number < 1 || number > Instance.shade.Count)
+                return false;
+            Instance.shade[number - 1].Value.ContentIntent?.Send();
+            return true;
         }
     }
 }

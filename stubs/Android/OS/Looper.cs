@@ -1,5 +1,6 @@
 // Stand-in for Android.OS.Looper (Mono.Android): the main thread's message queue. Forms.Init makes the
-// main looper on the calling thread; the phone (or a test) pumps it with RunPending/RunFor/RunUntilIdle.
+// main looper on the calling thread; the phone (or a test) pumps it with RunPending/RunFor/RunUntilIdle, or
+// leaves it idle with IdleUntil.
 // Work posted from any thread, timers and animation frames run on the thread that pumps.
 using System;
 using System.Collections.Generic;
@@ -14,6 +15,8 @@ namespace Android.OS
         readonly Queue<Action> queue = new Queue<Action>();
         readonly List<Timed> timers = new List<Timed>();
         readonly Stopwatch clock = Stopwatch.StartNew();
+        // Time the phone sat idle that IdleUntil skipped over instead of sleeping through.
+        TimeSpan skipped;
         long seq;
 
         class Timed
@@ -32,6 +35,9 @@ namespace Android.OS
         public static Looper MainLooper { get; private set; }
 
         internal Thread Thread { get; }
+
+        // The main thread's clock (Android's SystemClock.uptimeMillis): real time plus the idle time skipped.
+        public TimeSpan Uptime => clock.Elapsed + skipped;
 
         // Makes the calling thread the main thread (Forms.Init).
         internal static Looper PrepareMainLooper()
@@ -60,7 +66,7 @@ namespace Android.OS
         {
             lock (gate)
             {
-                timers.Add(new Timed { Due = clock.Elapsed + (delay < TimeSpan.Zero ? TimeSpan.Zero : delay), Seq = seq++, Work = action, Frame = frame });
+                timers.Add(new Timed { Due = Uptime + (delay < TimeSpan.Zero ? TimeSpan.Zero : delay), Seq = seq++, Work = action, Frame = frame });
                 Monitor.PulseAll(gate);
             }
         }
@@ -84,7 +90,7 @@ namespace Android.OS
             List<Timed> due;
             lock (gate)
             {
-                var now = clock.Elapsed;
+                var now = Uptime;
                 due = timers.FindAll(t => t.Due <= now);
                 due.Sort((a, b) => a.Due != b.Due ? a.Due.CompareTo(b.Due) : a.Seq.CompareTo(b.Seq));
                 timers.RemoveAll(t => t.Due <= now);
@@ -99,8 +105,8 @@ namespace Android.OS
 
         public void RunFor(TimeSpan time)
         {
-            var end = clock.Elapsed + time;
-            while (clock.Elapsed < end)
+            var end = Uptime + time;
+            while (Uptime < end)
             {
                 RunPending();
                 WaitForWork(end);
@@ -110,16 +116,38 @@ namespace Android.OS
         // Pumps until nothing has run for `quiet`, or `max` has passed.
         public void RunUntilIdle(TimeSpan quiet, TimeSpan max)
         {
-            var end = clock.Elapsed + max;
-            var lastWork = clock.Elapsed;
+            var end = Uptime + max;
+            var lastWork = Uptime;
             while (true)
             {
                 if (RunPending())
-                    lastWork = clock.Elapsed;
-                var now = clock.Elapsed;
+                    lastWork = Uptime;
+                var now = Uptime;
                 if (now - lastWork >= quiet || now >= end)
                     return;
                 WaitForWork(lastWork + quiet < end ? lastWork + quiet : end);
+            }
+        }
+
+        // The phone left alone until `uptime`: work runs as it comes, and once nothing has run for `quiet` the
+        // clock skips the idle stretch to the next timer due (animation frames aside), as a phone sitting idle
+        // reaches it, so a long wait costs only the time its work takes.
+        public void IdleUntil(TimeSpan uptime, TimeSpan quiet)
+        {
+            while (Uptime < uptime)
+            {
+                RunUntilIdle(quiet, uptime - Uptime);
+                lock (gate)
+                {
+                    if (queue.Count > 0)
+                        continue;
+                    var next = uptime;
+                    foreach (var t in timers)
+                        if (!t.Frame && t.Due < next)
+                            next = t.Due;
+                    if (next > Uptime)
+                        skipped += next - Uptime;
+                }
             }
         }
 
@@ -133,7 +161,7 @@ namespace Android.OS
                 foreach (var t in timers)
                     if (t.Due < until)
                         until = t.Due;
-                var wait = until - clock.Elapsed;
+                var wait = until - Uptime;
                 if (wait > TimeSpan.Zero)
                     Monitor.Wait(gate, wait);
             }

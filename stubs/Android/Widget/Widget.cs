@@ -37,8 +37,10 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
+        // Its default background is the drawable that draws the field's underline.
         public EditText(Context context) : base(context)
         {
+            Background = new Android.Graphics.Drawables.GradientDrawable();
         }
     }
 
