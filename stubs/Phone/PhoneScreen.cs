@@ -49,6 +49,8 @@ internal sealed class PhoneScreen
     readonly Dictionary<object, Dictionary<Element, string>> fieldNames = new Dictionary<object, Dictionary<Element, string>>();
 
     public readonly List<ScreenEntry> Entries = new List<ScreenEntry>();
+    // Every visible element walked, with or without a line of its own (each gets its renderer as on Android).
+    public readonly List<VisualElement> Shown = new List<VisualElement>();
     public Page Page { get; private set; }
     public string Text => text.ToString();
 
@@ -155,6 +157,8 @@ internal sealed class PhoneScreen
             return;
         if (element is VisualElement visual && !visual.IsVisible)
             return;
+        if (element is VisualElement walked)
+            Shown.Add(walked);
 
         var line = Describe(element);
         if (line != null)

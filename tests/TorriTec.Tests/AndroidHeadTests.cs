@@ -89,13 +89,63 @@ namespace TorriTec.Tests
             Assert.Contains("ShopDetailPage", shop.Run("tap " + shop.Line("LongPressImage")));
         }
 
+        [Fact]
+        public void BasketXFramesGetTheirOwnCornersAndAnXPickerTapOpensItsPopup()
+        {
+            using var shop = new Shop();
+            shop.SignIn();
+            shop.Tap("LongPressImage");
+            shop.Tap(@"Label ""\d+ عدد""");
+            shop.Tap("افزودن به سبد خرید");
+            shop.Run("back");
+            shop.Run("flyout");
+            // The header's and footer's XFrames round only their own corners (18 dp at density 2.75 = 50 px).
+            var phone = Get(shop, "phone");
+            var radii = ((IList)Get(Get(phone, "last"), "Shown")).Cast<object>().Where(e => e.GetType().Name == "XFrame")
+                .Select(e => (float[])Get(Get(ControlOf(phone, e), "Background"), "radii")).ToList();
+            Assert.Equal(new[] { new float[] { 0, 0, 50, 50, 0, 0, 0, 0 }, new float[] { 0, 0, 0, 0, 50, 50, 0, 0 } }, radii);
+            // The picker's native click focuses it; the page's Focused handler opens its own popup.
+            shop.Tap("#ButtonOkFactor");
+            var screen = shop.Tap("#PickerProvince");
+            Assert.Contains("== XPickerPopup", screen);
+            Assert.DoesNotContain("[picker]", screen);
+        }
+
+        [Fact]
+        public void VideoSlidesGetTheFullScreenChromeClientWhoseShowAndHideRaiseTheEvents()
+        {
+            using var shop = new Shop();
+            shop.SignIn();
+            shop.Tap("LongPressImage");
+            shop.Run("swipe " + shop.Line("pics/1008.jpg") + " left");
+            shop.Run("swipe " + shop.Line("pics/1008") + " left");
+            var video = Control(shop, "FullScreenEnabledWebView.*1008v");
+            var client = Get(video, "WebChromeClient");
+            Assert.Equal("FullScreenEnabledWebChromeClient", client.GetType().Name);
+            var told = new System.Collections.Generic.List<string>();
+            foreach (var name in new[] { "EnterFullscreenRequested", "ExitFullscreenRequested" })
+            {
+                var heard = new Action<object, EventArgs>((sender, e) => told.Add(name + (e.GetType().GetProperty("View")?.GetValue(e) == video ? " with the view" : "")));
+                var ev = client.GetType().GetEvent(name);
+                ev.AddEventHandler(client, Delegate.CreateDelegate(ev.EventHandlerType, heard.Target, heard.Method));
+            }
+            client.GetType().GetMethod("OnShowCustomView").Invoke(client, new[] { video, null });
+            client.GetType().GetMethod("OnHideCustomView").Invoke(client, null);
+            Assert.Equal(new[] { "EnterFullscreenRequested with the view", "ExitFullscreenRequested" }, told);
+        }
+
         // The native view of the renderer the phone made for the element of the first line of its last
         // screen that matches.
         static object Control(Shop shop, string pattern)
         {
             var phone = Get(shop, "phone");
             var entries = (IList)Get(Get(phone, "last"), "Entries");
-            var element = Get(entries[shop.Line(pattern) - 1], "Element");
+            return ControlOf(phone, Get(entries[shop.Line(pattern) - 1], "Element"));
+        }
+
+        // The native view of the renderer the phone made for a shown element.
+        static object ControlOf(object phone, object element)
+        {
             var android = AssemblyLoadContext.GetLoadContext(phone.GetType().Assembly).Assemblies.First(a => a.GetName().Name == "Android");
             var renderer = android.GetType("Xamarin.Forms.Platform.Android.Platform").GetMethod("GetRenderer").Invoke(null, new[] { element });
             Assert.NotNull(renderer);
