@@ -10,20 +10,12 @@ namespace TorriTec.Tests
         // Product 1044 from the grid, its size 40 (5 in stock) added to the basket, back on the main page.
         static string AddShirt(Shop shop)
         {
-            Until(shop, @"/pics/1044s\.jpg");
+            shop.Until(@"/pics/1044s\.jpg");
             shop.Tap(@"CachedImage .*/pics/1044s\.jpg");
-            Until(shop, @"Label ""5 عدد""");
+            shop.Until(@"Label ""5 عدد""");
             shop.Run("tap " + (shop.Line(@"Label ""5 عدد""") - 2));
             shop.Run("tap " + (shop.Line("addtocard96") - 1));
             return shop.Tap("back72");
-        }
-
-        // Lets the phone run until the screen shows what the pattern matches (loads run on a busy machine).
-        static string Until(Shop shop, string pattern)
-        {
-            for (int i = 0; i < 20 && !Regex.IsMatch(shop.Last, pattern); i++)
-                shop.Run("wait 0.3");
-            return shop.Last;
         }
 
         static string Basket(Shop shop) => shop.Last.Contains("== BasketPage") ? shop.Last : shop.Run("flyout");
@@ -43,6 +35,9 @@ namespace TorriTec.Tests
         static string PayLink(Shop shop)
         {
             shop.Tap("#ButtonPay");
+            // The pay button re-prices the basket, then saves the invoice: the browser opens after both answers.
+            for (int i = 0; i < 16 && !shop.Printed.Contains("/Users/Pay.aspx"); i++)
+                shop.Run("wait 0.3");
             var m = Regex.Match(shop.Printed, @"\[browser\] (\S+/Users/Pay\.aspx\S+)");
             Assert.True(m.Success, shop.Printed);
             return m.Groups[1].Value;
@@ -63,14 +58,14 @@ namespace TorriTec.Tests
             Assert.Contains(@"BasketSums ""جمع کل : 378,000 تومان""", screen);
             // the next start finds the phone's basket empty and loads the saved one
             shop.Launch();
-            Assert.Contains(@"NotifyBasketSum ""2""", Until(shop, "NotifyBasketSum"));
+            Assert.Contains(@"NotifyBasketSum ""2""", shop.Until("NotifyBasketSum"));
             screen = shop.Run("flyout");
             Assert.Contains(@"LabelBasketCount ""2 عدد کالا در 1 آیتم انتخاب شده است""", screen);
             Assert.Contains("CommentsPage", shop.Tap(@"CachedImage .*/pics/1044s\.jpg"));
             shop.Tap("back72");
             Basket(shop);
             shop.Tap("#ButtonOkFactor");
-            screen = Until(shop, "BasketSumsFinal \"مبلغ");
+            screen = shop.Until("BasketSumsFinal \"مبلغ");
             Assert.Contains("== BasketFinalPage", screen);
             Assert.Contains(@"BasketSumsFinal ""مبلغ قابل پرداخت : 413,000 تومان""", screen);
         }
@@ -88,7 +83,7 @@ namespace TorriTec.Tests
             // a product no longer in the shown list is looked up by its code
             shop.Run("flyout");
             shop.Type("#SearchBarBox", "1045");
-            Assert.DoesNotContain("/pics/1044s.jpg", Until(shop, "collectionView 1 items"));
+            Assert.DoesNotContain("/pics/1044s.jpg", shop.Until("collectionView 1 items"));
             shop.Run("flyout");
             Assert.Contains(@"کد : 1044 (آوا)", shop.Tap(@"CachedImage .*/pics/1044s\.jpg"));
             shop.Tap("back72");
@@ -141,7 +136,7 @@ namespace TorriTec.Tests
             var screen = shop.Launch(link);
             Assert.Contains("فاکتور شماره " + fid + " به مبلغ 224000 تومان با موفقیت ایجاد گردید", screen);
             shop.Tap("#ButtonAccept");
-            screen = Until(shop, "FactorPopupPage");
+            screen = shop.Until("FactorPopupPage");
             Assert.Contains(@"Label ""فاکتور شماره : " + fid + @"""", screen);
             Assert.Contains(@"Label ""رزرو شد""", screen);
             Assert.Contains("پرداخت شده", screen);
@@ -191,7 +186,7 @@ namespace TorriTec.Tests
             Basket(shop);
             Plus(shop);
             shop.Tap("#ButtonOkFactor");
-            Until(shop, "BasketSumsFinal \"مبلغ");
+            shop.Until("BasketSumsFinal \"مبلغ");
             shop.Tap("#PickerNahvehErsal");
             Assert.Contains("امکان ارسال پیک موتوری فقط برای شهر تبریز وجود دارد", shop.Tap("پیک موتوری"));
             var screen = shop.Tap("#ButtonAccept");
@@ -253,13 +248,13 @@ namespace TorriTec.Tests
             Assert.Contains(@"EntrySenderMobile ""09149998877""", screen);
             shop.Tap("ورود سریع مشخصات گیرنده");
             shop.Tap("انتخاب از مشتریان قبلی");
-            Assert.Contains(@"Label ""زهرا احمدی""", Until(shop, "زهرا احمدی"));
+            Assert.Contains(@"Label ""زهرا احمدی""", shop.Until("زهرا احمدی"));
             shop.Type("#SearchBarBox", "رضایی");
             shop.Run("wait 2");
-            Assert.Contains("متاسفانه موردی یافت نشد", Until(shop, "موردی یافت نشد"));
+            Assert.Contains("متاسفانه موردی یافت نشد", shop.Until("موردی یافت نشد"));
             shop.Type("#SearchBarBox", "0914111");
             shop.Run("wait 2");
-            Until(shop, @"Label ""زهرا احمدی""");
+            shop.Until(@"Label ""زهرا احمدی""");
             screen = shop.Tap(@"Label ""زهرا احمدی""");
             Assert.Contains(@"EntryNameFamily ""زهرا احمدی""", screen);
             Assert.Contains(@"EntryMobile ""09141112233""", screen);

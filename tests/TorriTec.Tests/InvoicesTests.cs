@@ -83,11 +83,9 @@ namespace TorriTec.Tests
             shop.Tap("#SearchFilter");
             Row(shop, "◼️ کل فاکتورها");
 
-            // the search box: an invoice number, about 2 s after the last key (a worker counts real time;
-            // the phone's `wait` skips idle time, so the user's pause is real here)
+            // the search box: an invoice number, about 2 s after the last key
             shop.Type("#SearchBarBox", "5004");
-            System.Threading.Thread.Sleep(2500);
-            screen = shop.Run("screen");
+            screen = shop.Run("wait 2.5");
             Assert.Contains("FactorListDoLoop 1 items", screen);
             Assert.Contains("📜 فاکتور شماره 5004", screen);
             Assert.Contains("#LabelCountOfFactors \"1\"", screen);

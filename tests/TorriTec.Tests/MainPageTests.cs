@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Xunit;
 
 namespace TorriTec.Tests
@@ -16,21 +15,8 @@ namespace TorriTec.Tests
             var shop = new Shop();
             shop.SignIn();
             shop.Launch();
-            Until(shop, s => s.Contains("collectionView 20 items"));
+            shop.Until(s => s.Contains("collectionView 20 items"));
             return shop;
-        }
-
-        // The search box waits in real time before searching: lets that time pass, pumping the phone, until
-        // the screen shows what is expected (at most about 8 seconds).
-        static string Until(Shop shop, Func<string, bool> shown)
-        {
-            for (int i = 0; i < 16 && !shown(shop.Last); i++)
-            {
-                Thread.Sleep(300);
-                shop.Run("wait 0.2");
-            }
-            Assert.True(shown(shop.Last), "not shown:\n" + shop.Last);
-            return shop.Last;
         }
 
         // Types a query and waits for its answer (a list other than the one shown before).
@@ -38,7 +24,7 @@ namespace TorriTec.Tests
         {
             var before = string.Join(",", Codes(shop.Run("screen")));
             shop.Type("#SearchBarBox", q);
-            return Until(shop, s => s.Contains("#SearchBarBox \"" + q + "\"") && s.Contains("collectionView " + count + " items") && string.Join(",", Codes(s)) != before);
+            return shop.Until(s => s.Contains("#SearchBarBox \"" + q + "\"") && s.Contains("collectionView " + count + " items") && string.Join(",", Codes(s)) != before);
         }
 
         static string[] Codes(string screen) =>
@@ -53,7 +39,7 @@ namespace TorriTec.Tests
             Assert.Contains("new192.png", first);
             Assert.Contains("charge192.png", first);
             Assert.DoesNotMatch(@"Label ""(\d\d|S|M|L|XL|فری سایز)""", first);   // sizes only with a search (or the setting)
-            Assert.Contains("festival192.png", Until(shop, s => s.Contains("collectionView 40 items")));   // the next page as the list nears its end
+            Assert.Contains("festival192.png", shop.Until(s => s.Contains("collectionView 40 items")));   // the next page as the list nears its end
             var screen = Search(shop, "قرمز-مانتو", 2);                // dash: and
             Assert.Equal(new[] { "1025", "1001" }, Codes(screen));
             Assert.Matches(@"Label ""(\d\d|S|M|L|XL|فری سایز)""", screen);   // with a search the sizes show
@@ -61,7 +47,7 @@ namespace TorriTec.Tests
             Assert.Contains("== ShopDetailPage", shop.Run("screen"));
             shop.Run("back");
             shop.Tap("home72fill");
-            Until(shop, s => s.Contains("#SearchBarBox \"\"") && s.Contains("collectionView 20 items"));
+            shop.Until(s => s.Contains("#SearchBarBox \"\"") && s.Contains("collectionView 20 items"));
         }
 
         [Fact]
@@ -71,7 +57,7 @@ namespace TorriTec.Tests
             // a four-digit code searches at once
             shop.Type("#SearchBarBox", "1009");
             shop.Run("wait 0.5");
-            Assert.Equal(new[] { "1009" }, Codes(Until(shop, s => s.Contains("collectionView 1 items"))));
+            Assert.Equal(new[] { "1009" }, Codes(shop.Until(s => s.Contains("collectionView 1 items"))));
             Assert.Equal(new[] { "1009", "1001" }, Codes(Search(shop, "1001 1009", 2)));   // space: or
             Assert.Equal(6, Codes(Search(shop, "رنگ : قرمز", 6)).Length);
             Assert.DoesNotContain("1013", Search(shop, "جنس : کرپ", 7));
@@ -82,7 +68,7 @@ namespace TorriTec.Tests
             Assert.Equal(cheap.OrderBy(c => c), dear.OrderBy(c => c));
             // nothing found, and no finished product of that code: the not-found text, on the main page
             Search(shop, "zzzz", 0);
-            Until(shop, s => s.Contains("یافت نشد"));
+            shop.Until(s => s.Contains("یافت نشد"));
             Assert.Contains("MainPageInto 1/2", shop.Last);
             Assert.Contains("رنگ : قرمز ، جنس : کرپ یا گروه :", shop.Last);
             Assert.DoesNotContain("[toast]", shop.Printed);
@@ -93,7 +79,7 @@ namespace TorriTec.Tests
         {
             using var shop = Start();
             shop.Type("#SearchBarBox", "1013");
-            Until(shop, s => s.Contains("کد 1013 تمام شده است"));
+            shop.Until(s => s.Contains("کد 1013 تمام شده است"));
             shop.Tap("#ButtonAccept");
             var screen = shop.Run("screen");
             Assert.Contains("== CommentsPage", screen);
@@ -111,7 +97,7 @@ namespace TorriTec.Tests
             shop.Run("back");
             shop.Run("screen");
             shop.Run("pull " + shop.Line("collectionView"));
-            var screen = Until(shop, s => s.Contains("collectionView 7 items"));
+            var screen = shop.Until(s => s.Contains("collectionView 7 items"));
             Assert.Contains("#SearchBarBox \"گروه : دامن\"", screen);
         }
 
@@ -125,7 +111,7 @@ namespace TorriTec.Tests
             popup = shop.Type("XSearchBar#SearchBarBox", "دامن");
             Assert.Contains("ListView#PopupList 1 rows", popup);
             shop.Tap("Label \"◼️ دامن\"");
-            Assert.Equal(7, Codes(Until(shop, s => s.Contains("#SearchBarBox \"گروه : دامن\"") && s.Contains("collectionView 7 items"))).Length);
+            Assert.Equal(7, Codes(shop.Until(s => s.Contains("#SearchBarBox \"گروه : دامن\"") && s.Contains("collectionView 7 items"))).Length);
             shop.Tap("#SearchFilter");
             shop.Tap("#ButtonCancel");
             Assert.Contains("#SearchBarBox \"گروه : دامن\"", shop.Run("screen"));
@@ -135,9 +121,9 @@ namespace TorriTec.Tests
         public void PinnedMessagesSearchOrOpenTheirPageAndHide()
         {
             using var shop = Start();
-            Until(shop, s => s.Contains("جشنواره پاییزه") && s.Contains("باشگاه مشتریان"));
+            shop.Until(s => s.Contains("جشنواره پاییزه") && s.Contains("باشگاه مشتریان"));
             shop.Tap("Label \"جشنواره پاییزه");
-            var screen = Until(shop, s => s.Contains("collectionView 8 items"));
+            var screen = shop.Until(s => s.Contains("collectionView 8 items"));
             Assert.Contains("#SearchBarBox \"تخفیف دار ها\"", screen);
             Assert.DoesNotContain("جشنواره پاییزه", screen);
             shop.Tap("Label \"باشگاه مشتریان");
@@ -148,7 +134,7 @@ namespace TorriTec.Tests
             Assert.DoesNotContain("باشگاه مشتریان", shop.Run("screen"));
             // next start: the festival one is hidden for today only, the club one (Mode 1) for good
             shop.Launch();
-            Until(shop, s => s.Contains("collectionView 20 items"));
+            shop.Until(s => s.Contains("collectionView 20 items"));
             Assert.DoesNotContain("StackLayoutPinnedMsg", shop.Run("wait 1"));
         }
 
@@ -164,11 +150,11 @@ namespace TorriTec.Tests
             Assert.Equal(7, Regex.Matches(page, @"StackLayout \(tap\)").Count);
             Assert.DoesNotContain("\n! ", page);
             shop.Run("tap " + (shop.Line("Label \"قرمز\"") - 1));
-            Assert.Equal(6, Codes(Until(shop, s => s.Contains("#SearchBarBox \"رنگ : قرمز\"") && s.Contains("collectionView 6 items"))).Length);
+            Assert.Equal(6, Codes(shop.Until(s => s.Contains("#SearchBarBox \"رنگ : قرمز\"") && s.Contains("collectionView 6 items"))).Length);
             shop.Tap("searchbottom64.png");
             shop.Tap("filter72.png");
             shop.Tap("pricedown72.png");
-            Until(shop, s => s.Contains("== MainPageContent") && s.Contains("#SearchBarBox \"گران ترین ها\""));
+            shop.Until(s => s.Contains("== MainPageContent") && s.Contains("#SearchBarBox \"گران ترین ها\""));
         }
 
         [Fact]
@@ -182,7 +168,7 @@ namespace TorriTec.Tests
             var line = page.Split('\n').First(l => l.Contains("- کد 10"));
             var code = Regex.Match(line, @"کد (\d{4})").Groups[1].Value;
             shop.Tap("- کد " + code);
-            var screen = Until(shop, s => s.Contains("collectionView 1 items"));
+            var screen = shop.Until(s => s.Contains("collectionView 1 items"));
             Assert.Contains("#SearchBarBox \"" + code + "\"", screen);
         }
 
@@ -206,7 +192,7 @@ namespace TorriTec.Tests
             Assert.DoesNotContain("#LongPressMenuLayer", shop.Run("back"));
             Assert.Contains("#SearchBarBox \"گروه : دامن\"", shop.Last);
             shop.Run("back");
-            Until(shop, s => s.Contains("#SearchBarBox \"\"") && s.Contains("collectionView 20 items"));
+            shop.Until(s => s.Contains("#SearchBarBox \"\"") && s.Contains("collectionView 20 items"));
         }
     }
 }

@@ -18,9 +18,8 @@ namespace TorriTec.Tests
         // Taps the first product of the grid; the page builds its list off the main thread, so it may take a moment.
         static string Detail(Shop shop)
         {
-            var screen = shop.Tap("LongPressImage");
-            for (int i = 0; i < 10 && !screen.Contains("CollectionView#collectionView"); i++)
-                screen = shop.Run("wait 0.5");
+            shop.Tap("LongPressImage");
+            var screen = shop.Until(s => s.Contains("CollectionView#collectionView"));
             Assert.Contains("== ShopDetailPage", screen);
             return screen;
         }

@@ -14,13 +14,12 @@ namespace TorriTec.Tests
 
         static string Pictures(Shop shop) => Path.Combine(shop.Dir, "Pictures", "Galnolin");
 
-        /// <summary>Signs in and waits (at most 3 s) until the grid shows its first page.</summary>
+        /// <summary>Signs in and waits until the grid shows its first page.</summary>
         static Shop SignedIn()
         {
             var shop = new Shop();
             shop.SignIn();
-            for (int i = 0; i < 10 && Regex.Matches(shop.Last, "LongPressImage").Count < 12; i++)
-                shop.Run("wait 0.3");
+            shop.Until(s => Regex.Matches(s, "LongPressImage").Count >= 12);
             return shop;
         }
 

@@ -74,6 +74,18 @@ namespace TorriTec.Tests
             throw new Xunit.Sdk.XunitException("no line matches " + pattern + " on the screen:\n" + Last);
         }
 
+        /// <summary>Waits, as a user does, until the screen shows what the app is still loading (at most about
+        /// five seconds); gives the screen.</summary>
+        public string Until(Func<string, bool> shown)
+        {
+            for (int i = 0; i < 16 && !shown(Last); i++)
+                Run("wait 0.3");
+            Assert.True(shown(Last), "not shown:\n" + Last);
+            return Last;
+        }
+
+        public string Until(string pattern) => Until(s => Regex.IsMatch(s, pattern));
+
         /// <summary>Signs in on the login page with the seed's user and password.</summary>
         public string SignIn(string user = "sara", string password = "sara12345")
         {

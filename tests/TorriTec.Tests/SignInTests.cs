@@ -149,7 +149,7 @@ namespace TorriTec.Tests
         {
             using var shop = new Shop();
             var screen = shop.SignIn("reza", "reza12345");
-            Assert.Contains("#WaitLabelTime \"02:00\"", screen);
+            Assert.Matches("#WaitLabelTime \"(02:00|01:5\\d)\"", screen);   // the two minutes have begun
             Assert.Contains("#EntryVerify", screen);
             Assert.Contains("#EntryVerify", shop.Run("back"));
             Assert.Contains("== MainPageContent", shop.Type("#EntryVerify", Sms(shop, "09147654321")));
