@@ -32,16 +32,21 @@ namespace TorriTec.Services
             }
         }
 
+        // The headers go on each request, not on the shared client, so calls that overlap (the product
+        // search runs on a worker thread) keep their own function name.
+        private Task<HttpResponseMessage> PostAsync(string funcname, HttpContent content)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, App.ResourceMap) { Content = content };
+            request.Headers.Add("X-MFUNC", funcname);
+            request.Headers.Add("X-Token", App.XToken);
+            return client.SendAsync(request);
+        }
+
         public async Task<TOut> ClientPostAsync<TIn, TOut>(string funcname, TIn sq = default) where TOut : new()
         {
             try
             {
-                // The headers go on each request, not on the shared client, so calls that overlap
-                // (the product search runs on a worker thread) keep their own function name.
-                var request = new HttpRequestMessage(HttpMethod.Post, App.ResourceMap) { Content = new StringContent(JsonConvert.SerializeObject(sq), Encoding.UTF8, "application/json") };
-                request.Headers.Add("X-MFUNC", funcname);
-                request.Headers.Add("X-Token", App.XToken);
-                var response = await client.SendAsync(request);
+                var response = await PostAsync(funcname, new StringContent(JsonConvert.SerializeObject(sq), Encoding.UTF8, "application/json"));
                 if (response.IsSuccessStatusCode)
                 {
                     var content = await response.Content.ReadAsStringAsync();
@@ -69,10 +74,7 @@ namespace TorriTec.Services
                 Dcont.Add(baContent, "File", Path.GetFileName(FileUrl));
 
 
-                var request = new HttpRequestMessage(HttpMethod.Post, App.ResourceMap) { Content = Dcont };
-                request.Headers.Add("X-MFUNC", funcname);
-                request.Headers.Add("X-Token", App.XToken);
-                var response = await client.SendAsync(request);
+                var response = await PostAsync(funcname, Dcont);
                 
                 if (response.IsSuccessStatusCode)
                 {
