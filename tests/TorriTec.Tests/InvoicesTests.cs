@@ -9,27 +9,12 @@ namespace TorriTec.Tests
 {
     public class InvoicesTests
     {
-        /// <summary>Calls the server as the signed-in phone does, with the token the app stored.</summary>
-        static JsonElement Call(Shop shop, string func, string json)
-        {
-            var token = JsonDocument.Parse(File.ReadAllText(Path.Combine(shop.Dir, "properties.json"))).RootElement.GetProperty("Token").GetString();
-            return Task.Run(async () =>
-            {
-                using var http = new HttpClient();
-                var req = new HttpRequestMessage(HttpMethod.Post, shop.Url + "Users/Market.aspx") { Content = new StringContent(json, Encoding.UTF8, "application/json") };
-                req.Headers.Add("X-MFUNC", func);
-                req.Headers.Add("X-Token", token);
-                var resp = await http.SendAsync(req);
-                return JsonDocument.Parse(await resp.Content.ReadAsStringAsync()).RootElement.Clone();
-            }).GetAwaiter().GetResult();
-        }
-
         /// <summary>Orders one line of size spid (product 1001) to Tabriz by post, paying at Mellat; fstatus "1" reserves it.</summary>
         static void Order(Shop shop, string spids, string counts, string fstatus)
         {
             var basket = "{\"BasketFItem\":{\"BasketIDs\":\"" + spids + "\",\"BasketCounts\":\"" + counts + "\"}}";
-            long sum = Call(shop, "basketfinal", basket).GetProperty("SumPriceFinal").GetInt64();
-            var r = Call(shop, "savefactor", "{\"Customer\":{\"NameFamily\":\"سارا احمدی\",\"Mobile\":\"09141234567\",\"ProvinceID\":1,\"CityID\":2," +
+            long sum = shop.Call("basketfinal", basket).GetProperty("SumPriceFinal").GetInt64();
+            var r = shop.Call("savefactor", "{\"Customer\":{\"NameFamily\":\"سارا احمدی\",\"Mobile\":\"09141234567\",\"ProvinceID\":1,\"CityID\":2," +
                 "\"Address\":\"خیابان امام کوچه گلها پلاک 12\",\"PostalCode\":\"5135612345\"},\"NahvehErsalID\":1,\"NahvehPardakhtID\":1," +
                 "\"NahvehPardakhtKey\":\"BankMellat\",\"SumPrice\":" + sum + ",\"FStatus\":\"" + fstatus + "\",\"RandomKey\":\"" + System.Guid.NewGuid() + "\"}");
             Assert.True(r.GetProperty("Status").GetBoolean());
@@ -45,7 +30,7 @@ namespace TorriTec.Tests
         }
 
         static JsonElement Invoice(Shop shop, int fid) =>
-            Call(shop, "factors", "{\"Q\":\"\",\"RowNumber\":1,\"FactorID\":" + fid + ",\"StatusID\":0}").GetProperty("Items")[0];
+            shop.Call("factors", "{\"Q\":\"\",\"RowNumber\":1,\"FactorID\":" + fid + ",\"StatusID\":0}").GetProperty("Items")[0];
 
         [Fact]
         public void InvoicesListShowsTotalsPagesToTheEndFiltersSearchesAndOpensAnInvoice()

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
 using System.Reflection;
 using System.Runtime.Loader;
 using System.Text;
@@ -73,6 +75,29 @@ namespace TorriTec.Tests
             }
             throw new Xunit.Sdk.XunitException("no line matches " + pattern + " on the screen:\n" + Last);
         }
+
+        /// <summary>Calls the server as the app does, with the given token, else the one the app stored.</summary>
+        public JsonElement Call(string func, string json, string token = null)
+        {
+            token ??= JsonDocument.Parse(File.ReadAllText(Path.Combine(Dir, "properties.json"))).RootElement.GetProperty("Token").GetString();
+            var request = new HttpRequestMessage(HttpMethod.Post, Url + "Users/Market.aspx") { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+            request.Headers.Add("X-MFUNC", func);
+            request.Headers.Add("X-Token", token);
+            // Not on the phone's main thread, whose queue nobody pumps meanwhile.
+            return Task.Run(async () =>
+            {
+                using var http = new HttpClient();
+                var response = await http.SendAsync(request);
+                return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.Clone();
+            }).GetAwaiter().GetResult();
+        }
+
+        /// <summary>Visits a page of the server, as the browser does (a pay link); gives its text.</summary>
+        public string Visit(string url) => Task.Run(async () =>
+        {
+            using var http = new HttpClient();
+            return await http.GetStringAsync(url);
+        }).GetAwaiter().GetResult();
 
         /// <summary>Waits, as a user does, until the screen shows what the app is still loading (at most about
         /// five seconds); gives the screen.</summary>

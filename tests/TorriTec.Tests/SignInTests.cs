@@ -246,26 +246,16 @@ namespace TorriTec.Tests
             return Convert.ToBase64String(aes.EncryptCbc(Encoding.UTF8.GetBytes(plain), MD5.HashData(Encoding.UTF8.GetBytes(key)), PaddingMode.PKCS7));
         }
 
-        static JsonElement Call(string url, string func, string token, string body)
-        {
-            using var http = new HttpClient();
-            var req = new HttpRequestMessage(HttpMethod.Post, url + "Users/Market.aspx") { Content = new StringContent(body, Encoding.UTF8, "application/json") };
-            req.Headers.Add("X-MFUNC", func);
-            req.Headers.Add("X-Token", token);
-            return JsonDocument.Parse(Task.Run(() => http.SendAsync(req).Result.Content.ReadAsStringAsync()).Result).RootElement;
-        }
-
         /// <summary>sara buys one of 1001 through the backend's calls and pays: the pay page's return link.</summary>
         static string PaidPurchaseLink(Shop shop)
         {
             const string k = "k1234567";
-            var token = Call(shop.Url, "login", "", $"{{\"InitKey\":\"{k}\",\"Username\":\"{Encrypt("sara", k)}\",\"Password\":\"{Encrypt("sara12345", k)}\"}}").GetProperty("Token").GetString();
-            Call(shop.Url, "nahvehersalchange", token, "{\"ID\":1,\"Title\":\"\"}");
-            var final = Call(shop.Url, "basketfinal", token, "{\"BasketFItem\":{\"ItemCount\":1,\"SumCount\":1,\"SumAllPrice\":420000,\"BasketIDs\":\"102\",\"BasketCounts\":\"1\"}}").GetProperty("SumPriceFinal").GetInt64();
-            var url = Call(shop.Url, "savefactor", token, "{\"Customer\":{\"NameFamily\":\"سارا محمدی\",\"Mobile\":\"09141234567\",\"ProvinceID\":1,\"CityID\":2,\"Address\":\"تبریز خیابان امام کوچه دوازده پلاک سه\",\"PostalCode\":\"\",\"StatusID\":0},"
-                + "\"SenderMobile\":\"\",\"SenderNamefamily\":\"\",\"NahvehErsalID\":1,\"NahvehPardakhtID\":1,\"NahvehPardakhtKey\":\"BankMellat\",\"SumPrice\":" + final + ",\"FStatus\":\"\",\"RandomKey\":\"abcdefghijkl\"}").GetProperty("Url").GetString();
-            using var http = new HttpClient();
-            return Task.Run(() => http.GetStringAsync(url)).Result;
+            var token = shop.Call("login", $"{{\"InitKey\":\"{k}\",\"Username\":\"{Encrypt("sara", k)}\",\"Password\":\"{Encrypt("sara12345", k)}\"}}", "").GetProperty("Token").GetString();
+            shop.Call("nahvehersalchange", "{\"ID\":1,\"Title\":\"\"}", token);
+            var final = shop.Call("basketfinal", "{\"BasketFItem\":{\"ItemCount\":1,\"SumCount\":1,\"SumAllPrice\":420000,\"BasketIDs\":\"102\",\"BasketCounts\":\"1\"}}", token).GetProperty("SumPriceFinal").GetInt64();
+            var url = shop.Call("savefactor", "{\"Customer\":{\"NameFamily\":\"سارا محمدی\",\"Mobile\":\"09141234567\",\"ProvinceID\":1,\"CityID\":2,\"Address\":\"تبریز خیابان امام کوچه دوازده پلاک سه\",\"PostalCode\":\"\",\"StatusID\":0},"
+                + "\"SenderMobile\":\"\",\"SenderNamefamily\":\"\",\"NahvehErsalID\":1,\"NahvehPardakhtID\":1,\"NahvehPardakhtKey\":\"BankMellat\",\"SumPrice\":" + final + ",\"FStatus\":\"\",\"RandomKey\":\"abcdefghijkl\"}", token).GetProperty("Url").GetString();
+            return shop.Visit(url);
         }
 
         /// <summary>The backend with an edited copy of the seed; the phone run as its own process, as a user starts it.</summary>

@@ -10,24 +10,11 @@ namespace TorriTec.Tests
 {
     public class WalletTests
     {
-        static string Send(HttpRequestMessage req) => Task.Run(async () =>
-        {
-            using var http = new HttpClient();
-            return await (await http.SendAsync(req)).Content.ReadAsStringAsync();
-        }).GetAwaiter().GetResult();
-
         /// <summary>Asks for a pay link as the signed-in phone does (token the app stored), and pays it.</summary>
         static void TopUp(Shop shop, string bank, long pay, long charge)
         {
-            var token = JsonDocument.Parse(File.ReadAllText(Path.Combine(shop.Dir, "properties.json"))).RootElement.GetProperty("Token").GetString();
-            var req = new HttpRequestMessage(HttpMethod.Post, shop.Url + "Users/Market.aspx")
-            {
-                Content = new StringContent("{\"BankKey\":\"" + bank + "\",\"PayPrice\":" + pay + ",\"ChargePrice\":" + charge + "}", Encoding.UTF8, "application/json")
-            };
-            req.Headers.Add("X-MFUNC", "chargelink");
-            req.Headers.Add("X-Token", token);
-            var link = JsonDocument.Parse(Send(req)).RootElement.GetProperty("PayLink").GetString();
-            Assert.StartsWith("torritec://pay?retfromapp=1&chargeid=", Send(new HttpRequestMessage(HttpMethod.Get, link)));
+            var link = shop.Call("chargelink", "{\"BankKey\":\"" + bank + "\",\"PayPrice\":" + pay + ",\"ChargePrice\":" + charge + "}").GetProperty("PayLink").GetString();
+            Assert.StartsWith("torritec://pay?retfromapp=1&chargeid=", shop.Visit(link));
         }
 
         static string Menu(Shop shop) => shop.Tap("ImageButton resource TorriTec.Images.menuicon72");
@@ -59,7 +46,7 @@ namespace TorriTec.Tests
             var link = Regex.Match(shop.Printed, @"\[browser\] (\S+)").Groups[1].Value;
             Assert.StartsWith(shop.Url + "Users/Pay.aspx?chargeid=", link);
             // the bank's page credits the wallet and hands back the app's return link
-            var back = Send(new HttpRequestMessage(HttpMethod.Get, link));
+            var back = shop.Visit(link);
             Assert.Matches(@"^torritec://pay\?retfromapp=1&chargeid=\d+&bsp=520000$", back);
 
             shop.Run("quit");
