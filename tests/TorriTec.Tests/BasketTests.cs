@@ -185,6 +185,8 @@ namespace TorriTec.Tests
             AddShirt(shop);
             Basket(shop);
             Plus(shop);
+            // The user goes on once the basket shows the new sum (the basket is saved before checkout prices it).
+            shop.Until("#BasketSums \"جمع کل : 378,000");
             shop.Tap("#ButtonOkFactor");
             shop.Until("BasketSumsFinal \"مبلغ");
             shop.Tap("#PickerNahvehErsal");
