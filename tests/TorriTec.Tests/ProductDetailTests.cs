@@ -19,9 +19,7 @@ namespace TorriTec.Tests
         static string Detail(Shop shop)
         {
             shop.Tap("LongPressImage");
-            var screen = shop.Until(s => s.Contains("CollectionView#collectionView"));
-            Assert.Contains("== ShopDetailPage", screen);
-            return screen;
+            return shop.Until(s => s.Contains("== ShopDetailPage") && s.Contains("CollectionView#collectionView"));
         }
 
         // The line of the tappable Grid of the size with the given title, on the screen.
