@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
@@ -29,38 +28,28 @@ namespace TorriTec.Tests
         [Fact]
         public void ServiceNotifiesANewVersionAndEachPinnedNoteOnceInOrderAndATapOpensMainActivity()
         {
-            var seed = Path.Combine(Path.GetTempPath(), "torritec-seed-" + Guid.NewGuid().ToString("N") + ".json");
-            var json = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"));
-            File.WriteAllText(seed, new Regex("\"LastVersion\": 11").Replace(json, "\"LastVersion\": 12", 1));
-            try
-            {
-                using var shop = new Shop(seed);
-                // The app's own start check offers the new version in a popup; the user closes it and signs in.
-                shop.Launch();
-                shop.Tap("#ButtonCancel");
-                shop.Type("#EntryUsername", "sara");
-                shop.Type("#EntryPassword", "sara12345");
-                shop.Tap("#ButtonLogin");
-                Assert.DoesNotContain("[notification]", shop.Printed);
-                // The service's first check comes a minute after the start.
-                shop.Run("wait 61");
-                var shown = Regex.Matches(shop.Printed, @"\[notification\] (.*)").Select(m => m.Groups[1].Value.Trim()).ToList();
-                Assert.Equal(3, shown.Count);
-                Assert.StartsWith("بروز رسانی نرم افزار: آخرین نسخه نسخه ۱۱ :", shown[0]);
-                Assert.Equal("محصولات جدید: ۵ مدل جدید مانتو و شومیز اضافه شد", shown[1]);
-                Assert.Equal("شارژ مجدد: کدهای 1011 و 1022 دوباره موجود شدند", shown[2]);
+            using var shop = new Shop(Shop.NewerVersion);
+            // The app's own start check offers the new version in a popup; the user closes it and signs in.
+            shop.Launch();
+            shop.Tap("#ButtonCancel");
+            shop.Type("#EntryUsername", "sara");
+            shop.Type("#EntryPassword", "sara12345");
+            shop.Tap("#ButtonLogin");
+            Assert.DoesNotContain("[notification]", shop.Printed);
+            // The service's first check comes a minute after the start.
+            shop.Run("wait 61");
+            var shown = Regex.Matches(shop.Printed, @"\[notification\] (.*)").Select(m => m.Groups[1].Value.Trim()).ToList();
+            Assert.Equal(3, shown.Count);
+            Assert.StartsWith("بروز رسانی نرم افزار: آخرین نسخه نسخه ۱۱ :", shown[0]);
+            Assert.Equal("محصولات جدید: ۵ مدل جدید مانتو و شومیز اضافه شد", shown[1]);
+            Assert.Equal("شارژ مجدد: کدهای 1011 و 1022 دوباره موجود شدند", shown[2]);
 
-                shop.Run("notification 2");
-                Assert.Matches(@"\[activity\] .*TorriTec\.Droid\.MainActivity title=محصولات جدید message=۵ مدل جدید مانتو و شومیز اضافه شد", shop.Printed);
+            shop.Run("notification 2");
+            Assert.Matches(@"\[activity\] .*TorriTec\.Droid\.MainActivity title=محصولات جدید message=۵ مدل جدید مانتو و شومیز اضافه شد", shop.Printed);
 
-                // The next checks find nothing new to announce.
-                shop.Run("wait 61");
-                Assert.Equal(3, Regex.Matches(shop.Printed, @"\[notification\]").Count);
-            }
-            finally
-            {
-                File.Delete(seed);
-            }
+            // The next checks find nothing new to announce.
+            shop.Run("wait 61");
+            Assert.Equal(3, Regex.Matches(shop.Printed, @"\[notification\]").Count);
         }
 
         [Fact]

@@ -1,6 +1,4 @@
-using System.Net.Http;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace TorriTec.Tests
@@ -131,7 +129,7 @@ namespace TorriTec.Tests
             Assert.Contains("CheckBoxBasketRezerv [x]", shop.Tap("سفارش به صورت رزرو ثبت شود"));
             var url = PayLink(shop);
             var fid = Regex.Match(url, @"fid=(\d+)").Groups[1].Value;
-            var link = Task.Run(() => new HttpClient().GetStringAsync(url)).Result;
+            var link = shop.Visit(url);
             Assert.Equal("torritec://pay?retfromapp=1&fid=" + fid + "&bsp=224000", link);
             var screen = shop.Launch(link);
             Assert.Contains("فاکتور شماره " + fid + " به مبلغ 224000 تومان با موفقیت ایجاد گردید", screen);

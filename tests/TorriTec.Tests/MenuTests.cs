@@ -1,12 +1,10 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Xunit;
 
 namespace TorriTec.Tests
@@ -45,14 +43,7 @@ namespace TorriTec.Tests
             shop.Run("back");
 
             // A top-up paid in the browser shows once the balance is tapped.
-            var token = JsonDocument.Parse(File.ReadAllText(Path.Combine(shop.Dir, "properties.json"))).RootElement.GetProperty("Token").GetString();
-            using var http = new HttpClient();
-            var req = new HttpRequestMessage(HttpMethod.Post, shop.Url + "Users/Market.aspx")
-            { Content = new StringContent("{\"PayPrice\":500000,\"ChargePrice\":520000,\"BankKey\":\"BankSadad\"}", Encoding.UTF8, "application/json") };
-            req.Headers.Add("X-MFUNC", "chargelink");
-            req.Headers.Add("X-Token", token);
-            var link = JsonDocument.Parse(http.Send(req).Content.ReadAsStringAsync().Result).RootElement.GetProperty("PayLink").GetString();
-            http.GetStringAsync(link).Wait();
+            shop.Visit(shop.Call("chargelink", "{\"PayPrice\":500000,\"ChargePrice\":520000,\"BankKey\":\"BankSadad\"}").GetProperty("PayLink").GetString());
             Assert.Contains("500,000 تومان", shop.Last);
             Assert.Contains("1,020,000 تومان", shop.Tap("موجودی حساب"));
 
@@ -64,10 +55,7 @@ namespace TorriTec.Tests
         {
             using var shop = new Shop();
             shop.SignIn();
-            var dir = Path.Combine(Path.GetTempPath(), "torritec-i14-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            File.Copy(Path.Combine(shop.Dir, "properties.json"), Path.Combine(dir, "properties.json"));
-            using var phone = new ChildPhone("http://127.0.0.1:1/", dir);
+            using var phone = new ChildPhone("http://127.0.0.1:1/", shop.Dir);
             phone.Do("tap " + phone.Line("ButtonAccept"));
             var menu = phone.Do("tap " + phone.Line("menuicon72"));
             Assert.Contains("متاسفانه ارتباط اینترنتی شما با سرور برقرار نیست", menu);
@@ -205,8 +193,7 @@ namespace TorriTec.Tests
             Assert.Contains("1.10", Item(shop, 8));
             shop.Tap("Button \"اطلاعات بیشتر\"");
             Assert.Contains("[browser] " + shop.Url + "Rules.aspx", shop.Printed);
-            using (var http = new HttpClient())
-                Assert.Contains("قوانین", http.GetStringAsync(shop.Url + "Rules.aspx").Result);
+            Assert.Contains("قوانین", shop.Visit(shop.Url + "Rules.aspx"));
             shop.Run("back");
             Assert.Contains("WebView#HelpWebView html \"<h2>آموزش و راهنما", Item(shop, 9));
             shop.Run("back");
@@ -220,103 +207,19 @@ namespace TorriTec.Tests
         [Fact]
         public void ANewerVersionIsOfferedAndItsDownloadOpensAndEndsTheApp()
         {
-            var seed = Path.Combine(Path.GetTempPath(), "torritec-i14-seed-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(seed, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")).Replace("\"LastVersion\": 11", "\"LastVersion\": 12"));
-            var server = TorriTecServer.Create(0, seed);
-            server.StartAsync().Wait();
-            try
-            {
-                var url = server.Urls.First() + "/";
-                using var phone = new ChildPhone(url, Path.Combine(Path.GetTempPath(), "torritec-i14-" + Guid.NewGuid().ToString("N")));
-                phone.Dismiss();
-                phone.Do("type " + phone.Line("#EntryUsername") + " sara");
-                phone.Do("type " + phone.Line("#EntryPassword") + " sara12345");
-                phone.Do("tap " + phone.Line("#ButtonLogin"));
-                phone.Dismiss();
-                phone.Do("tap " + phone.Line("menuicon72"));
-                var page = phone.Do("tap " + phone.Line("item 10/12$"));
-                Assert.Contains("نسخه فعلی شما 1.10 می باشد", page);
-                phone.Do("tap " + phone.Line("#ButtonDownload"));
-                Assert.Contains("[browser] " + url + "app/TorriTec-11.apk", phone.Output);
-                Assert.True(phone.Ended);
-            }
-            finally
-            {
-                server.StopAsync().Wait();
-                File.Delete(seed);
-            }
-        }
-
-        /// <summary>The phone program in its own process, for what ends the app's process.</summary>
-        sealed class ChildPhone : IDisposable
-        {
-            readonly Process process;
-            readonly StringBuilder output = new StringBuilder();
-            readonly string dir;
-            string last = "";
-
-            public ChildPhone(string server, string dir)
-            {
-                this.dir = dir;
-                var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Phone.dll") + "\"")
-                { RedirectStandardInput = true, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8, UseShellExecute = false };
-                info.Environment["TORRITEC_SERVER"] = server;
-                info.Environment["TORRITEC_PHONE_DIR"] = dir;
-                process = Process.Start(info);
-                process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-                process.BeginOutputReadLine();
-                Do("screen");
-            }
-
-            public string Output { get { lock (output) return output.ToString(); } }
-            public bool Ended => process.WaitForExit(10000);
-
-            // One command; what the phone printed for it, up to the blank line that ends its screen.
-            public string Do(string command)
-            {
-                var from = Output.Length;
-                try
-                {
-                    process.StandardInput.Write(command + "\n");
-                    process.StandardInput.Flush();
-                }
-                catch (IOException) { }
-                var until = DateTime.Now.AddSeconds(40);
-                string text;
-                int start;
-                while (((start = (text = Output.Substring(from)).IndexOf("> " + command + "\n")) < 0 || text.IndexOf("\n\n", start) < 0)
-                    && !process.HasExited && DateTime.Now < until)
-                    Thread.Sleep(50);
-                process.WaitForExit(process.HasExited ? 2000 : 0);
-                text = Output.Substring(from);
-                start = text.IndexOf("> " + command + "\n");
-                return last = start < 0 ? text : text.Substring(start);
-            }
-
-            public void Dismiss()
-            {
-                while (last.Contains("بروز رسانی نرم افزار"))
-                    Do("tap " + Line("#ButtonCancel"));
-            }
-
-            public int Line(string pattern)
-            {
-                foreach (var line in last.Split('\n'))
-                {
-                    var m = Regex.Match(line, @"^\s*(\d+) (.*)$");
-                    if (m.Success && Regex.IsMatch(m.Groups[2].Value, pattern))
-                        return int.Parse(m.Groups[1].Value);
-                }
-                throw new Xunit.Sdk.XunitException("no line matches " + pattern + ":\n" + Output);
-            }
-
-            public void Dispose()
-            {
-                if (!process.HasExited)
-                    process.Kill();
-                process.Dispose();
-                try { Directory.Delete(dir, true); } catch (IOException) { }
-            }
+            using var shop = new Shop(Shop.NewerVersion);
+            using var phone = new ChildPhone(shop.Url, shop.Dir);
+            phone.Dismiss();
+            phone.Do("type " + phone.Line("#EntryUsername") + " sara");
+            phone.Do("type " + phone.Line("#EntryPassword") + " sara12345");
+            phone.Do("tap " + phone.Line("#ButtonLogin"));
+            phone.Dismiss();
+            phone.Do("tap " + phone.Line("menuicon72"));
+            var page = phone.Do("tap " + phone.Line("item 10/12$"));
+            Assert.Contains("نسخه فعلی شما 1.10 می باشد", page);
+            phone.Do("tap " + phone.Line("#ButtonDownload"));
+            Assert.Contains("[browser] " + shop.Url + "app/TorriTec-11.apk", phone.Output);
+            Assert.True(phone.Ended);
         }
     }
 }

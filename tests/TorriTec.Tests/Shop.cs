@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -34,9 +35,15 @@ namespace TorriTec.Tests
         public string Dir { get; } = Path.Combine(Path.GetTempPath(), "torritec-test-" + Guid.NewGuid().ToString("N"));
         public string Last { get; private set; } = "";
 
-        public Shop(string seedFile = null)
+        /// <summary>The seed edited so that the server offers a version newer than the app's.</summary>
+        public static string NewerVersion(string seed) => seed.Replace("\"LastVersion\": 11,", "\"LastVersion\": 12,");
+
+        /// <summary>The server with the seed, or with an edited copy of it.</summary>
+        public Shop(Func<string, string> editSeed = null)
         {
-            server = TorriTecServer.Create(0, seedFile);
+            if (editSeed != null)
+                File.WriteAllText(Dir + ".seed.json", editSeed(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))));
+            server = TorriTecServer.Create(0, editSeed == null ? null : Dir + ".seed.json");
             server.StartAsync().GetAwaiter().GetResult();
             Url = server.Urls.First() + "/";
             Console.SetOut(TextWriter.Synchronized(printed));
@@ -129,6 +136,7 @@ namespace TorriTec.Tests
             SynchronizationContext.SetSynchronizationContext(context);
             Task.Run(() => server.StopAsync()).GetAwaiter().GetResult();
             try { Directory.Delete(Dir, true); } catch (IOException) { }
+            File.Delete(Dir + ".seed.json");
         }
 
         sealed class PhoneContext : AssemblyLoadContext
@@ -138,6 +146,94 @@ namespace TorriTec.Tests
                 var path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
                 return name.Name.StartsWith("xunit") || !File.Exists(path) ? null : LoadFromAssemblyPath(path);
             }
+        }
+    }
+
+    /// <summary>The phone program in its own process, as a user starts it, for what ends the app's process.</summary>
+    public sealed class ChildPhone : IDisposable
+    {
+        readonly Process process;
+        readonly StringBuilder output = new StringBuilder();
+        string last = "";
+
+        public ChildPhone(string server, string dir)
+        {
+            var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Phone.dll") + "\"")
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
+                StandardOutputEncoding = Encoding.UTF8, StandardInputEncoding = new UTF8Encoding(false)
+            };
+            info.Environment["TORRITEC_SERVER"] = server;
+            info.Environment["TORRITEC_PHONE_DIR"] = dir;
+            process = Process.Start(info);
+            process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+            last = Read(0, "");
+        }
+
+        /// <summary>All the phone printed, from its first screen on.</summary>
+        public string Output { get { lock (output) return output.ToString(); } }
+        public bool Ended => process.WaitForExit(10000);
+
+        // One command; what the phone printed for it, up to the blank line that ends its screen.
+        public string Do(string command)
+        {
+            var from = Output.Length;
+            try
+            {
+                process.StandardInput.Write(command + "\n");
+                process.StandardInput.Flush();
+            }
+            catch (IOException) { }
+            return last = Read(from, "> " + command + "\n");
+        }
+
+        // Waits (at most 40 s, or until the phone ends) for the echo of a command and the blank line after its screen.
+        string Read(int from, string echo)
+        {
+            var until = DateTime.Now.AddSeconds(40);
+            string text;
+            int start;
+            while (((start = (text = Output.Substring(from)).IndexOf(echo)) < 0 || text.IndexOf("\n\n", start) < 0)
+                && !process.HasExited && DateTime.Now < until)
+                Thread.Sleep(50);
+            process.WaitForExit(process.HasExited ? 2000 : 0);
+            text = Output.Substring(from);
+            start = text.IndexOf(echo);
+            return start < 0 ? text : text.Substring(start);
+        }
+
+        /// <summary>Closes the update offer as often as it shows.</summary>
+        public void Dismiss()
+        {
+            while (last.Contains("بروز رسانی نرم افزار"))
+                Do("tap " + Line("#ButtonCancel"));
+        }
+
+        public int Line(string pattern)
+        {
+            foreach (var line in last.Split('\n'))
+            {
+                var m = Regex.Match(line, @"^\s*(\d+) (.*)$");
+                if (m.Success && Regex.IsMatch(m.Groups[2].Value, pattern))
+                    return int.Parse(m.Groups[1].Value);
+            }
+            throw new Xunit.Sdk.XunitException("no line matches " + pattern + ":\n" + Output);
+        }
+
+        /// <summary>Types the commands one by one, then quit; gives all the phone printed.</summary>
+        public string Run(params string[] commands)
+        {
+            foreach (var command in commands.Append("quit"))
+                Do(command);
+            return Output.Replace("\r\n", "\n");
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited)
+                process.Kill();
+            process.Dispose();
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -7,7 +6,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace TorriTec.Tests
@@ -39,13 +37,13 @@ namespace TorriTec.Tests
         [Fact]
         public void NewerVersionDeclinedRunsOnAndPinnedMessagesReachMainPage()
         {
-            using var server = new SeedServer(s => s.Replace("\"LastVersion\": 11,", "\"LastVersion\": 12,"));
-            var first = server.Phone("tap 6", "type 5 sara", "type 8 sara12345", "tap 9");
+            using var shop = new Shop(Shop.NewerVersion);
+            var first = Phone(shop, "tap 6", "type 5 sara", "type 8 sara12345", "tap 9");
             Assert.Contains("بروز رسانی نرم افزار", first);
             Assert.Contains("آخرین نسخه نسخه ۱۱ : جستجوی سریع کد", first);
             Assert.Contains("== MainPageContent", first);
 
-            var second = server.Phone("tap 6");
+            var second = Phone(shop, "tap 6");
             Assert.Contains("== MainPageContent", second);
             Assert.Contains("جشنواره پاییزه", second);
             Assert.DoesNotContain("[browser]", first + second);
@@ -56,9 +54,9 @@ namespace TorriTec.Tests
         [InlineData(true, "tap 6")]
         public void DownloadOrForcedUpdateOpensLinkAndApkChooserThenQuits(bool force, string button)
         {
-            using var server = new SeedServer(s => s.Replace("\"LastVersion\": 11,", "\"LastVersion\": 12,").Replace("\"Force\": false", "\"Force\": " + (force ? "true" : "false")));
-            var output = server.Phone(button, "screen");
-            Assert.Contains("[browser] " + server.Url + "app/TorriTec-11.apk", output);
+            using var shop = new Shop(s => Shop.NewerVersion(s).Replace("\"Force\": false", "\"Force\": " + (force ? "true" : "false")));
+            var output = Phone(shop, button, "screen");
+            Assert.Contains("[browser] " + shop.Url + "app/TorriTec-11.apk", output);
             Assert.Contains("[activity] android.intent.action.CHOOSER android.intent.action.GET_CONTENT application/vnd.android.package-archive", output);
             Assert.DoesNotContain("> screen", output);
         }
@@ -66,17 +64,17 @@ namespace TorriTec.Tests
         [Fact]
         public void ForcedUpdateWithoutLinkAndFailedCheckLetTheAppRunOn()
         {
-            using (var server = new SeedServer(s => s.Replace("\"LastVersion\": 11,", "\"LastVersion\": 12,").Replace("\"Force\": false", "\"Force\": true").Replace("\"app/TorriTec-11.apk\"", "\"\"")))
+            using (var shop = new Shop(s => Shop.NewerVersion(s).Replace("\"Force\": false", "\"Force\": true").Replace("\"app/TorriTec-11.apk\"", "\"\"")))
             {
-                var output = server.Phone("tap 6");
+                var output = Phone(shop, "tap 6");
                 Assert.Contains("بروز رسانی نرم افزار", output);
                 Assert.Contains("> tap 6\n== LoginPage", output);
                 Assert.DoesNotContain("[browser]", output);
             }
             // checkupgrade answers Status false: the mirror is tried, fails quietly, and nothing is shown
-            using (var server = new SeedServer(s => Regex.Replace(s, "\"Version\": \\{[^}]*\\}", "\"Version\": null")))
+            using (var shop = new Shop(s => Regex.Replace(s, "\"Version\": \\{[^}]*\\}", "\"Version\": null")))
             {
-                var output = server.Phone("screen");
+                var output = Phone(shop, "screen");
                 Assert.StartsWith("== LoginPage", output);
                 Assert.DoesNotContain("Popup", output);
                 Assert.DoesNotContain("[", output.Replace("[popup]", ""));
@@ -258,51 +256,11 @@ namespace TorriTec.Tests
             return shop.Visit(url);
         }
 
-        /// <summary>The backend with an edited copy of the seed; the phone run as its own process, as a user starts it.</summary>
-        sealed class SeedServer : IDisposable
+        // The phone run as its own process, as a user starts it, on the shop's server and storage.
+        static string Phone(Shop shop, params string[] commands)
         {
-            readonly Microsoft.AspNetCore.Builder.WebApplication app;
-            readonly string seed = Path.GetTempFileName(), dir = Path.Combine(Path.GetTempPath(), "torritec-test-" + Guid.NewGuid().ToString("N"));
-            public string Url { get; }
-
-            public SeedServer(Func<string, string> edit)
-            {
-                File.WriteAllText(seed, edit(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))));
-                app = TorriTecServer.Create(0, seed);
-                app.StartAsync().GetAwaiter().GetResult();
-                Url = app.Urls.First() + "/";
-            }
-
-            /// <summary>Launches the phone, types the commands and quit, and gives what it printed.</summary>
-            public string Phone(params string[] commands)
-            {
-                var psi = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Phone.dll") + "\"")
-                {
-                    RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
-                    StandardOutputEncoding = Encoding.UTF8, StandardInputEncoding = new UTF8Encoding(false)
-                };
-                psi.Environment["TORRITEC_SERVER"] = Url;
-                psi.Environment["TORRITEC_PHONE_DIR"] = dir;
-                using var p = Process.Start(psi);
-                var output = p.StandardOutput.ReadToEndAsync();
-                _ = p.StandardError.ReadToEndAsync();
-                try
-                {
-                    foreach (var c in commands.Append("quit"))
-                        p.StandardInput.WriteLine(c);
-                    p.StandardInput.Close();
-                }
-                catch (IOException) { }
-                Assert.True(p.WaitForExit(60000), "the phone did not end");
-                return output.Result.Replace("\r\n", "\n");
-            }
-
-            public void Dispose()
-            {
-                Task.Run(() => app.StopAsync()).GetAwaiter().GetResult();
-                File.Delete(seed);
-                try { Directory.Delete(dir, true); } catch (IOException) { }
-            }
+            using var phone = new ChildPhone(shop.Url, shop.Dir);
+            return phone.Run(commands);
         }
     }
 }
