@@ -20,13 +20,18 @@ namespace TorriTec.Tests
         static string Plus(Shop shop) => shop.Tap(@"^\s*Frame \(tap\)$");
         static string Minus(Shop shop) => shop.Run("tap " + (shop.Line(@"^\s*Label ""\d+ عدد""$") + 1));
 
-        static string FillRecipient(Shop shop, string city = "تبریز")
+        // Signs in, adds the shirt and goes from the basket to checkout, where it fills in a recipient in Tabriz.
+        static string Checkout(Shop shop)
         {
+            shop.SignIn();
+            AddShirt(shop);
+            Basket(shop);
+            shop.Tap("#ButtonOkFactor");
             shop.Type("#EntryNameFamily", "زهرا احمدی");
             shop.Type("#EntryMobile", "09141112233");
             shop.Tap("#PickerProvince");
             shop.Tap("آذربایجان شرقی");
-            shop.Tap(city);
+            shop.Tap("تبریز");
             return shop.Type("#EntryAddress", "خیابان امام کوچه لاله پلاک ۱۲");
         }
 
@@ -34,8 +39,7 @@ namespace TorriTec.Tests
         {
             shop.Tap("#ButtonPay");
             // The pay button re-prices the basket, then saves the invoice: the browser opens after both answers.
-            for (int i = 0; i < 16 && !shop.Printed.Contains("/Users/Pay.aspx"); i++)
-                shop.Run("wait 0.3");
+            shop.Wait(() => shop.Printed.Contains("/Users/Pay.aspx"));
             var m = Regex.Match(shop.Printed, @"\[browser\] (\S+/Users/Pay\.aspx\S+)");
             Assert.True(m.Success, shop.Printed);
             return m.Groups[1].Value;
@@ -103,11 +107,7 @@ namespace TorriTec.Tests
         public void CheckoutSavesTheInvoiceAndOpensItsPayLink()
         {
             using var shop = new Shop();
-            shop.SignIn();
-            AddShirt(shop);
-            Basket(shop);
-            shop.Tap("#ButtonOkFactor");
-            FillRecipient(shop);
+            Checkout(shop);
             shop.Tap("#PickerNahvehErsal");
             var screen = shop.Tap("پیک موتوری");
             Assert.Contains(@"BasketPostal ""هزینه ارسال با پیک موتوری (فقط تبریز) : 25,000 تومان""", screen);
@@ -121,11 +121,7 @@ namespace TorriTec.Tests
         public void PayingReturnsToTheAppWithThanksAndTheReservedInvoice()
         {
             using var shop = new Shop();
-            shop.SignIn();
-            AddShirt(shop);
-            Basket(shop);
-            shop.Tap("#ButtonOkFactor");
-            FillRecipient(shop);
+            Checkout(shop);
             Assert.Contains("CheckBoxBasketRezerv [x]", shop.Tap("سفارش به صورت رزرو ثبت شود"));
             var url = PayLink(shop);
             var fid = Regex.Match(url, @"fid=(\d+)").Groups[1].Value;
@@ -210,11 +206,7 @@ namespace TorriTec.Tests
         public void ServerCountsBelowTheBasketMarkRowsAndCloseCheckout()
         {
             using var shop = new Shop();
-            shop.SignIn();
-            AddShirt(shop);
-            Basket(shop);
-            shop.Tap("#ButtonOkFactor");
-            FillRecipient(shop);
+            Checkout(shop);
             PayLink(shop);
             // one of the five is sold; the phone still counts on five
             shop.Run("back");
@@ -230,11 +222,7 @@ namespace TorriTec.Tests
         public void ResellerIsPrefilledAndTheAddressBookSearchesAndFillsTheForm()
         {
             using var shop = new Shop();
-            shop.SignIn();
-            AddShirt(shop);
-            Basket(shop);
-            shop.Tap("#ButtonOkFactor");
-            FillRecipient(shop);
+            Checkout(shop);
             shop.Tap("#SwitchIsHamkar");
             shop.Type("#EntrySenderName", "فروشگاه نمونه");
             shop.Type("#EntrySenderMobile", "09149998877");

@@ -21,6 +21,18 @@ namespace TorriTec.Tests
         }
 
         /// <summary>Taps the row (of a picker's list) whose label is the text.</summary>
+        // A field of the invoice edited in its prompt: a wrong value's error, closed, then the right value shown.
+        static void Edit(Shop shop, string field, string wrong, string error, string right)
+        {
+            shop.Tap(field);
+            shop.Type("#EntryText", wrong);
+            Assert.Contains(error, shop.Tap("#ButtonAccept"));
+            shop.Tap("#ButtonAccept");
+            shop.Tap(field);
+            shop.Type("#EntryText", right);
+            Assert.Contains(field + " " + right, shop.Tap("#ButtonAccept"));
+        }
+
         static string Row(Shop shop, string text) => shop.Run("tap " + (shop.Line("Label \"" + text + "\"") - 1));
 
         static string OpenInvoices(Shop shop)
@@ -99,29 +111,11 @@ namespace TorriTec.Tests
             Assert.Contains("\"درحال بررسی\" (tap)", screen);
 
             // name: 5 to 30 letters
-            shop.Tap("خریدار :");
-            shop.Type("#EntryText", "abc");
-            Assert.Contains("لطفاً نام و نام خانوادگی را به دقت وارد نمائید!", shop.Tap("#ButtonAccept"));
-            shop.Tap("#ButtonAccept");
-            shop.Tap("خریدار :");
-            shop.Type("#EntryText", "Mina Karimi");
-            Assert.Contains("خریدار : Mina Karimi", shop.Tap("#ButtonAccept"));
+            Edit(shop, "خریدار :", "abc", "لطفاً نام و نام خانوادگی را به دقت وارد نمائید!", "Mina Karimi");
             // mobile: 09 and nine digits
-            shop.Tap("موبایل :");
-            shop.Type("#EntryText", "0912");
-            Assert.Contains("لطفاً موبایل را به دقت وارد نمائید!", shop.Tap("#ButtonAccept"));
-            shop.Tap("#ButtonAccept");
-            shop.Tap("موبایل :");
-            shop.Type("#EntryText", "09127654321");
-            Assert.Contains("موبایل : 09127654321", shop.Tap("#ButtonAccept"));
+            Edit(shop, "موبایل :", "0912", "لطفاً موبایل را به دقت وارد نمائید!", "09127654321");
             // postal code: ten digits
-            shop.Tap("کدپستی :");
-            shop.Type("#EntryText", "12345");
-            Assert.Contains("لطفاً کدپستی ده رقمی را به دقت وارد نمائید!", shop.Tap("#ButtonAccept"));
-            shop.Tap("#ButtonAccept");
-            shop.Tap("کدپستی :");
-            shop.Type("#EntryText", "1234567890");
-            Assert.Contains("کدپستی : 1234567890", shop.Tap("#ButtonAccept"));
+            Edit(shop, "کدپستی :", "12345", "لطفاً کدپستی ده رقمی را به دقت وارد نمائید!", "1234567890");
             // address: province, city, then at least 16 letters
             shop.Tap("آدرس :");
             Row(shop, "تهران");

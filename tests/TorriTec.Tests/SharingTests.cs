@@ -39,9 +39,8 @@ namespace TorriTec.Tests
                 shop.Tap("^\\s*LongPressImage");
             shop.Tap("sedot72");
             shop.Tap("^\\s*Label \"" + Regex.Escape(entry) + "\"");
-            // The downloads run off the main thread: wait (at most 3 s) until the phone hands something on.
-            for (int i = 0; i < 10 && !Regex.IsMatch(shop.Printed.Substring(from), @"\[(toast|share|browser|activity\] android)"); i++)
-                shop.Run("wait 0.3");
+            // The downloads run off the main thread: wait until the phone hands something on.
+            shop.Wait(() => Regex.IsMatch(shop.Printed.Substring(from), @"\[(toast|share|browser|activity\] android)"));
             return shop.Printed.Substring(from);
         }
 

@@ -110,13 +110,19 @@ namespace TorriTec.Tests
         /// five seconds); gives the screen.</summary>
         public string Until(Func<string, bool> shown)
         {
-            for (int i = 0; i < 16 && !shown(Last); i++)
-                Run("wait 0.3");
+            Wait(() => shown(Last));
             Assert.True(shown(Last), "not shown:\n" + Last);
             return Last;
         }
 
         public string Until(string pattern) => Until(s => Regex.IsMatch(s, pattern));
+
+        /// <summary>Lets the phone run, as a user waits, until done holds (at most about five seconds).</summary>
+        public void Wait(Func<bool> done)
+        {
+            for (int i = 0; i < 16 && !done(); i++)
+                Run("wait 0.3");
+        }
 
         /// <summary>Signs in on the login page with the seed's user and password.</summary>
         public string SignIn(string user = "sara", string password = "sara12345")
