@@ -104,7 +104,7 @@ namespace TorriTec.Tests
             Assert.Contains("CachedImage " + shop.Url + "pics/1001s.jpg (tap)", screen);
             Assert.Contains("کد 1001 تعداد 1 عدد 36", screen);
             Assert.Contains("کد 1001 تعداد 2 عدد 38", screen);
-            Assert.Contains("\"جمع کل : 1,330,000 تومان\"", screen);
+            Assert.Contains("\"جمع کل : 1,260,000 تومان\"", screen);
             Assert.Contains("#LblSumPrice \"مبلغ پرداختی : 1,295,000 تومان\"", screen);
             Assert.Contains("\"نحوه ارسال : پست پیشتاز\"", screen);
             Assert.Contains("\"پرداخت اینترنتی بانک ملت\"", screen);

@@ -820,9 +820,9 @@ namespace TorriTec.Models
         public long HazineHamloNagl { get; set; }
 
         /// <summary>
-        /// Computed from three stored parts, all added. E.g. 500000 + 20000 + 30000 = 550000.
+        /// The goods' total: the amount paid plus the discount, less the shipping. E.g. 500000 + 20000 - 30000 = 490000.
         /// </summary>
-        public long SumAllPrice { get => SumPrice + Takhfif + HazineHamloNagl; }
+        public long SumAllPrice { get => SumPrice + Takhfif - HazineHamloNagl; }
 
         public string Mobile { get; set; }
 
