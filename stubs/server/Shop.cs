@@ -1,4 +1,5 @@
 // Replaces the shop's backend: the shop's in-memory state and every X-MFUNC function the app calls.
+using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Encodings.Web;
@@ -168,9 +169,9 @@ namespace TorriTec.Server
                 invoices.Add(inv);
                 int bank = Math.Max(0, Array.IndexOf(BankKeys, pay.Key));
                 if (inv.Paid && pay.Key != "Wallet")
-                    ledger.Add(new LedgerRow { UID = inv.UID, Credit = inv.SumPrice, Description = "پرداخت اینترنتی فاکتور " + inv.FID + " (" + pay.Title + ")", At = inv.Added, FID = inv.FID, BankID = bank });
+                    ledger.Add(new LedgerRow { UID = inv.UID, Credit = inv.SumPrice, Description = pay.Title, At = inv.Added, FID = inv.FID, BankID = bank });
                 if (inv.Paid)
-                    ledger.Add(new LedgerRow { UID = inv.UID, Debit = inv.SumPrice, Description = "بابت فاکتور " + inv.FID, At = inv.Added, FID = inv.FID, BankID = bank });
+                    ledger.Add(new LedgerRow { UID = inv.UID, Debit = inv.SumPrice, Description = "خرید کالا", At = inv.Added, FID = inv.FID, BankID = bank });
                 recipients.RemoveAll(x => x.UID == inv.UID && x.Mobile == inv.Mobile && x.NameFamily == inv.NameFamily && x.Address == inv.Address);
                 recipients.Add(new Recipient { UID = inv.UID, At = inv.Added, NameFamily = inv.NameFamily, Mobile = inv.Mobile, ProvinceID = inv.ProvinceID, CityID = inv.CityID, Address = inv.Address, PostalCode = inv.PostalCode, StatusID = 0 });
             }
@@ -924,8 +925,8 @@ namespace TorriTec.Server
                             if (Balance(inv.UID) < inv.SumPrice) return "torritec://pay?retfromapp=1&status=failed";
                         }
                         else
-                            ledger.Add(new LedgerRow { UID = inv.UID, Credit = inv.SumPrice, Description = "پرداخت اینترنتی فاکتور " + inv.FID + " (" + pay.Title + ")", At = now, FID = inv.FID, BankID = bank });
-                        ledger.Add(new LedgerRow { UID = inv.UID, Debit = inv.SumPrice, Description = "بابت فاکتور " + inv.FID, At = now, FID = inv.FID, BankID = bank });
+                            ledger.Add(new LedgerRow { UID = inv.UID, Credit = inv.SumPrice, Description = pay.Title, At = now, FID = inv.FID, BankID = bank });
+                        ledger.Add(new LedgerRow { UID = inv.UID, Debit = inv.SumPrice, Description = "خرید کالا", At = now, FID = inv.FID, BankID = bank });
                         inv.Paid = true;
                     }
                     return "torritec://pay?retfromapp=1&fid=" + inv.FID + "&bsp=" + inv.SumPrice;
@@ -961,6 +962,21 @@ namespace TorriTec.Server
         }
 
         /// <summary>The HTML of the seed's page of that name (the rules page the app opens in the browser).</summary>
+        /// <summary>The product page that App.LinkToProduct opens: what the app's search finds for q, with code, title, price and picture.</summary>
+        public string ProductsHtml(string q, string baseUrl)
+        {
+            lock (gate)
+            {
+                var c = new Ctx { Base = baseUrl };
+                var rows = Find(q, "").Select(p => "<div><img src=\"" + WebUtility.HtmlEncode(c.Url(p.Picture)) + "\"/><p>کد محصول : " + WebUtility.HtmlEncode(p.Code) +
+                    "</p><p>" + WebUtility.HtmlEncode(p.Title) + "</p><p>" + Toman(p.Price) + " تومان</p></div>").ToList();
+                return rows.Count == 0 ? "<p>متاسفانه موردی یافت نشد</p>" : string.Concat(rows);
+            }
+        }
+
+        /// <summary>Whether path (without its leading slash) is the download link that checkupgrade gives.</summary>
+        public bool IsDownload(string path) => !string.IsNullOrEmpty(seed.Version?.DownloadLink) && path.Equals(seed.Version.DownloadLink, StringComparison.OrdinalIgnoreCase);
+
         public string PageHtml(string name) => seed.Pages.FirstOrDefault(kv => string.Equals(kv.Key, name, StringComparison.OrdinalIgnoreCase)).Value ?? "";
 
         /// <summary>The post-tracking page's text for a tracking code given as its digits: the state of the parcel it names.</summary>

@@ -1,4 +1,4 @@
-// Replaces the shop's backend: the stand-in server (POST /Users/Market.aspx by X-MFUNC, media under /pics/, the pay page /Users/Pay.aspx, the post-tracking page /Users/post.aspx, the rules page /Rules.aspx).
+// Replaces the shop's backend: the stand-in server (POST /Users/Market.aspx by X-MFUNC, media under /pics/, the pay page /Users/Pay.aspx, the post-tracking page /Users/post.aspx, the rules page /Rules.aspx, the product page /Searchshop.aspx and the app's download link).
 using System.Net;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -92,6 +92,21 @@ public static class TorriTecServer
             ctx.Response.StatusCode = 200;
             ctx.Response.ContentType = "text/html; charset=utf-8";
             await ctx.Response.WriteAsync("<html dir=\"rtl\"><body>" + shop.PageHtml("Rules") + "</body></html>");
+            return;
+        }
+
+        if (HttpMethods.IsGet(req.Method) && path.Equals("/Searchshop.aspx", StringComparison.OrdinalIgnoreCase))
+        {
+            ctx.Response.ContentType = "text/html; charset=utf-8";
+            await ctx.Response.WriteAsync("<html dir=\"rtl\"><body>" + shop.ProductsHtml(req.Query["SearchBox"].ToString(), baseUrl) + "</body></html>");
+            return;
+        }
+
+        if (HttpMethods.IsGet(req.Method) && shop.IsDownload(path.TrimStart('/')))
+        {
+            ctx.Response.ContentType = "application/vnd.android.package-archive";
+            ctx.Response.ContentLength = Media.Apk.Length;
+            await ctx.Response.Body.WriteAsync(Media.Apk);
             return;
         }
 

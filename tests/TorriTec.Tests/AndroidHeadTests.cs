@@ -40,7 +40,7 @@ namespace TorriTec.Tests
             shop.Run("wait 61");
             var shown = Regex.Matches(shop.Printed, @"\[notification\] (.*)").Select(m => m.Groups[1].Value.Trim()).ToList();
             Assert.Equal(3, shown.Count);
-            Assert.StartsWith("بروز رسانی نرم افزار: آخرین نسخه نسخه ۱۱ :", shown[0]);
+            Assert.StartsWith("بروز رسانی نرم افزار: آخرین نسخه 1.11 از برنامه", shown[0]);
             Assert.Equal("محصولات جدید: ۵ مدل جدید مانتو و شومیز اضافه شد", shown[1]);
             Assert.Equal("شارژ مجدد: کدهای 1011 و 1022 دوباره موجود شدند", shown[2]);
 

@@ -218,7 +218,8 @@ namespace TorriTec.Tests
             var page = phone.Do("tap " + phone.Line("item 10/12$"));
             Assert.Contains("نسخه فعلی شما 1.10 می باشد", page);
             phone.Do("tap " + phone.Line("#ButtonDownload"));
-            Assert.Contains("[browser] " + shop.Url + "app/TorriTec-11.apk", phone.Output);
+            Assert.Contains("[browser] " + shop.Url + "app/TorriTec-12.apk", phone.Output);
+            Assert.NotEmpty(shop.Visit(shop.Url + "app/TorriTec-12.apk"));
             Assert.True(phone.Ended);
         }
     }

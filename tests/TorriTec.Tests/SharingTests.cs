@@ -71,6 +71,7 @@ namespace TorriTec.Tests
             Assert.Matches(@"\[share\] android.intent.action.SEND \*/\* org.telegram.messenger 🔸 شلوار راسته.*1045.jpg", FromMenu(shop, "ارسال پست به تلگرام"));
             Assert.Matches(@"\[share\] android.intent.action.SEND text/plain سلام دوست من.*" + Regex.Escape(shop.Url) + @"Searchshop.aspx\?SearchBox=1045", FromMenu(shop, "ارسال لینک به دوستان"));
             Assert.Contains("[browser] " + shop.Url + "Searchshop.aspx?SearchBox=1045", FromMenu(shop, "نمایش در مرورگر وب"));
+            Assert.Contains("کد محصول : 1045", shop.Visit(shop.Url + "Searchshop.aspx?SearchBox=1045"));
             Assert.Equal((600, 750), JpegSize(Path.Combine(Pictures(shop), "1045.jpg")));
         }
 

@@ -36,7 +36,8 @@ namespace TorriTec.Tests
         public string Last { get; private set; } = "";
 
         /// <summary>The seed edited so that the server offers a version newer than the app's.</summary>
-        public static string NewerVersion(string seed) => seed.Replace("\"LastVersion\": 11,", "\"LastVersion\": 12,");
+        public static string NewerVersion(string seed) =>
+            seed.Replace("\"LastVersion\": 11,", "\"LastVersion\": 12,").Replace("\"1.10\"", "\"1.11\"").Replace("TorriTec-11.apk", "TorriTec-12.apk");
 
         /// <summary>The server with the seed, or with an edited copy of it.</summary>
         public Shop(Func<string, string> editSeed = null)

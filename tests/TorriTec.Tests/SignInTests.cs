@@ -40,7 +40,7 @@ namespace TorriTec.Tests
             using var shop = new Shop(Shop.NewerVersion);
             var first = Phone(shop, "tap 6", "type 5 sara", "type 8 sara12345", "tap 9");
             Assert.Contains("بروز رسانی نرم افزار", first);
-            Assert.Contains("آخرین نسخه نسخه ۱۱ : جستجوی سریع کد", first);
+            Assert.Contains("آخرین نسخه 1.11 از برنامه برای نصب آماده است", first);
             Assert.Contains("== MainPageContent", first);
 
             var second = Phone(shop, "tap 6");
@@ -56,7 +56,7 @@ namespace TorriTec.Tests
         {
             using var shop = new Shop(s => Shop.NewerVersion(s).Replace("\"Force\": false", "\"Force\": " + (force ? "true" : "false")));
             var output = Phone(shop, button, "screen");
-            Assert.Contains("[browser] " + shop.Url + "app/TorriTec-11.apk", output);
+            Assert.Contains("[browser] " + shop.Url + "app/TorriTec-12.apk", output);
             Assert.Contains("[activity] android.intent.action.CHOOSER android.intent.action.GET_CONTENT application/vnd.android.package-archive", output);
             Assert.DoesNotContain("> screen", output);
         }
@@ -64,7 +64,7 @@ namespace TorriTec.Tests
         [Fact]
         public void ForcedUpdateWithoutLinkAndFailedCheckLetTheAppRunOn()
         {
-            using (var shop = new Shop(s => Shop.NewerVersion(s).Replace("\"Force\": false", "\"Force\": true").Replace("\"app/TorriTec-11.apk\"", "\"\"")))
+            using (var shop = new Shop(s => Shop.NewerVersion(s).Replace("\"Force\": false", "\"Force\": true").Replace("\"app/TorriTec-12.apk\"", "\"\"")))
             {
                 var output = Phone(shop, "tap 6");
                 Assert.Contains("بروز رسانی نرم افزار", output);
