@@ -1,3 +1,4 @@
+using System;
 using Android.Content;
 using TorriTec.Droid;
 using Xamarin.Forms;
@@ -22,8 +23,17 @@ namespace TorriTec.Droid
 
             if (e.NewElement != null)
             {
-                Control.SetWebChromeClient(new FullScreenEnabledWebChromeClient());
+                var client = new FullScreenEnabledWebChromeClient();
+                client.EnterFullscreenRequested += OnEnterFullscreenRequested;
+                client.ExitFullscreenRequested += OnExitFullscreenRequested;
+                Control.SetWebChromeClient(client);
             }
         }
+
+        // The view the page shows full screen goes over the app on a page of its own, which leaving full screen closes.
+        void OnEnterFullscreenRequested(object sender, EnterFullScreenRequestedEventArgs e) =>
+            Application.Current.MainPage.Navigation.PushModalAsync(new ContentPage { Content = e.View.ToView() });
+
+        void OnExitFullscreenRequested(object sender, EventArgs e) => Application.Current.MainPage.Navigation.PopModalAsync();
     }
 }

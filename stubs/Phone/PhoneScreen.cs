@@ -441,6 +441,8 @@ internal sealed class PhoneScreen
                 return head + (radio.IsChecked ? " (o) " : " ( ) ") + Quote(radio.Content?.ToString());
             case WebView web:
                 return head + " " + WebSource(web.Source);
+            case Xamarin.Forms.Platform.Android.NativeViewWrapper wrapper:
+                return head + (wrapper.NativeView is Android.Webkit.FullscreenVideoView video ? " video " + video.Video : "");
             case ActivityIndicator busy:
                 return head + (busy.IsRunning ? " running" : " idle");
             case ProgressBar progress:
@@ -526,7 +528,7 @@ internal sealed class PhoneScreen
         return null;
     }
 
-    static string WebSource(WebViewSource source)
+    internal static string WebSource(WebViewSource source)
     {
         switch (source)
         {

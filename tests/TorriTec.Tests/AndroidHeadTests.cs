@@ -101,26 +101,18 @@ namespace TorriTec.Tests
         }
 
         [Fact]
-        public void VideoSlidesGetTheFullScreenChromeClientWhoseShowAndHideRaiseTheEvents()
+        public void TheVideoSlidesFullScreenButtonShowsItOverTheProductPageAndBackLeavesIt()
         {
             using var shop = new Shop();
             shop.SignIn();
             shop.Tap("LongPressImage");
             shop.Run("swipe " + shop.Line("pics/1008.jpg") + " left");
             shop.Run("swipe " + shop.Line("pics/1008") + " left");
-            var video = Control(shop, "FullScreenEnabledWebView.*1008v");
-            var client = Get(video, "WebChromeClient");
-            Assert.Equal("FullScreenEnabledWebChromeClient", client.GetType().Name);
-            var told = new System.Collections.Generic.List<string>();
-            foreach (var name in new[] { "EnterFullscreenRequested", "ExitFullscreenRequested" })
-            {
-                var heard = new Action<object, EventArgs>((sender, e) => told.Add(name + (e.GetType().GetProperty("View")?.GetValue(e) == video ? " with the view" : "")));
-                var ev = client.GetType().GetEvent(name);
-                ev.AddEventHandler(client, Delegate.CreateDelegate(ev.EventHandlerType, heard.Target, heard.Method));
-            }
-            client.GetType().GetMethod("OnShowCustomView").Invoke(client, new[] { video, null });
-            client.GetType().GetMethod("OnHideCustomView").Invoke(client, null);
-            Assert.Equal(new[] { "EnterFullscreenRequested with the view", "ExitFullscreenRequested" }, told);
+            var screen = shop.Run("fullscreen " + shop.Line("FullScreenEnabledWebView.*1008v"));
+            Assert.Matches(@"== ContentPage  \[modal\]\n +1 NativeViewWrapper video \S+/1008v\.mp4\n", screen);
+            screen = shop.Run("back");
+            Assert.Contains("== ShopDetailPage", screen);
+            Assert.Matches(@"FullScreenEnabledWebView video \S+/1008v\.mp4", screen);
         }
 
         // The native view of the renderer the phone made for the element of the first line of its last

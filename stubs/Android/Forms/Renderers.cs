@@ -1,7 +1,7 @@
 // Stand-in for the renderer base classes of Xamarin.Forms.Platform.Android that the head derives from:
 // a renderer is given its element by SetElement, creates its native stand-in view (Control) in
 // OnElementChanged, hears the element's property changes in OnElementPropertyChanged, and carries out
-// Focus()/Unfocus() requests by setting the element's IsFocused.
+// Focus()/Unfocus() requests by setting the element's IsFocused; ToView puts a native view in a Forms layout.
 using System;
 using System.ComponentModel;
 using Android.Content;
@@ -195,6 +195,22 @@ namespace Xamarin.Forms.Platform.Android
             webView.SetWebChromeClient(new FormsWebChromeClient());
             return webView;
         }
+    }
+
+    // A native view placed in a Xamarin.Forms layout (LayoutExtensions.ToView).
+    public class NativeViewWrapper : View
+    {
+        public NativeViewWrapper(AView nativeView)
+        {
+            NativeView = nativeView;
+        }
+
+        public AView NativeView { get; }
+    }
+
+    public static class LayoutExtensions
+    {
+        public static View ToView(this AView view) => new NativeViewWrapper(view);
     }
 
     public static class ContextExtensions
