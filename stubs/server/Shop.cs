@@ -167,11 +167,8 @@ namespace TorriTec.Server
                 inv.Goods = inv.Rows.Sum(x => x.Count * x.Price);
                 inv.SumPrice = inv.Goods + inv.Postal;
                 invoices.Add(inv);
-                int bank = Math.Max(0, Array.IndexOf(BankKeys, pay.Key));
-                if (inv.Paid && pay.Key != "Wallet")
-                    ledger.Add(new LedgerRow { UID = inv.UID, Credit = inv.SumPrice, Description = pay.Title, At = inv.Added, FID = inv.FID, BankID = bank });
                 if (inv.Paid)
-                    ledger.Add(new LedgerRow { UID = inv.UID, Debit = inv.SumPrice, Description = "خرید کالا", At = inv.Added, FID = inv.FID, BankID = bank });
+                    Settle(inv, pay, inv.Added);
                 recipients.RemoveAll(x => x.UID == inv.UID && x.Mobile == inv.Mobile && x.NameFamily == inv.NameFamily && x.Address == inv.Address);
                 recipients.Add(new Recipient { UID = inv.UID, At = inv.Added, NameFamily = inv.NameFamily, Mobile = inv.Mobile, ProvinceID = inv.ProvinceID, CityID = inv.CityID, Address = inv.Address, PostalCode = inv.PostalCode, StatusID = 0 });
             }
@@ -903,6 +900,15 @@ namespace TorriTec.Server
             };
         }
 
+        /// <summary>The ledger rows of a paid invoice: the bank's payment in (none for the wallet), then the purchase out.</summary>
+        void Settle(Invoice inv, SeedPayment pay, DateTime at)
+        {
+            int bank = Math.Max(0, Array.IndexOf(BankKeys, pay.Key));
+            if (pay.Key != "Wallet")
+                ledger.Add(new LedgerRow { UID = inv.UID, Credit = inv.SumPrice, Description = pay.Title, At = at, FID = inv.FID, BankID = bank });
+            ledger.Add(new LedgerRow { UID = inv.UID, Debit = inv.SumPrice, Description = "خرید کالا", At = at, FID = inv.FID, BankID = bank });
+        }
+
         /// <summary>
         /// The bank's page: settles the invoice (bank: credit then debit; wallet: debit if the balance allows) or the
         /// top-up (credit), once, and gives the app's return link; null for an unknown link.
@@ -919,14 +925,8 @@ namespace TorriTec.Server
                     if (!inv.Paid)
                     {
                         var pay = seed.Payments.First(p => p.ID == inv.PaymentID);
-                        int bank = Math.Max(0, Array.IndexOf(BankKeys, pay.Key));
-                        if (pay.Key == "Wallet")
-                        {
-                            if (Balance(inv.UID) < inv.SumPrice) return "torritec://pay?retfromapp=1&status=failed";
-                        }
-                        else
-                            ledger.Add(new LedgerRow { UID = inv.UID, Credit = inv.SumPrice, Description = pay.Title, At = now, FID = inv.FID, BankID = bank });
-                        ledger.Add(new LedgerRow { UID = inv.UID, Debit = inv.SumPrice, Description = "خرید کالا", At = now, FID = inv.FID, BankID = bank });
+                        if (pay.Key == "Wallet" && Balance(inv.UID) < inv.SumPrice) return "torritec://pay?retfromapp=1&status=failed";
+                        Settle(inv, pay, now);
                         inv.Paid = true;
                     }
                     return "torritec://pay?retfromapp=1&fid=" + inv.FID + "&bsp=" + inv.SumPrice;
