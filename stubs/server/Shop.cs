@@ -961,7 +961,6 @@ namespace TorriTec.Server
             return page.Key == null ? null : new { Status = true, LoadPageItems = new[] { new { ContentHTML = page.Value } } };
         }
 
-        /// <summary>The HTML of the seed's page of that name (the rules page the app opens in the browser).</summary>
         /// <summary>The product page that App.LinkToProduct opens: what the app's search finds for q, with code, title, price and picture.</summary>
         public string ProductsHtml(string q, string baseUrl)
         {
@@ -977,6 +976,7 @@ namespace TorriTec.Server
         /// <summary>Whether path (without its leading slash) is the download link that checkupgrade gives.</summary>
         public bool IsDownload(string path) => !string.IsNullOrEmpty(seed.Version?.DownloadLink) && path.Equals(seed.Version.DownloadLink, StringComparison.OrdinalIgnoreCase);
 
+        /// <summary>The HTML of the seed's page of that name (the rules page the app opens in the browser).</summary>
         public string PageHtml(string name) => seed.Pages.FirstOrDefault(kv => string.Equals(kv.Key, name, StringComparison.OrdinalIgnoreCase)).Value ?? "";
 
         /// <summary>The post-tracking page's text for a tracking code given as its digits: the state of the parcel it names.</summary>
