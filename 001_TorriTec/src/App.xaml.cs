@@ -1,10 +1,13 @@
 using Rg.Plugins.Popup.Extensions;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
 using TorriTec.Models;
 using TorriTec.Popups;
 using TorriTec.Services;
 using TorriTec.Views;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -30,6 +33,18 @@ namespace TorriTec
         public static bool IsShowPopup = false;
         public static bool IsShowBasketFinalPage = false;
         private readonly LgC Lg = new LgC();
+
+        /// <summary>
+        /// Closes the popup shown as the back key does, so the page awaiting it gets its cancel answer
+        /// and goes on; the popup's back handler clears IsShowPopup.
+        /// </summary>
+        public static void CloseShownPopup()
+        {
+            PopupPage shown = PopupNavigation.Instance.PopupStack.LastOrDefault();
+            if (shown != null && !shown.SendBackButtonPressed())
+                PopupNavigation.Instance.PopAsync(true);
+        }
+
         public App(string opendata = "")
         {
             // Resize mode lets the window shrink for the soft keyboard instead of covering input
@@ -148,12 +163,14 @@ namespace TorriTec
                             if (getFiltert.Status && !string.IsNullOrEmpty(getFiltert.NewURL))
                             {
                                 // ResourceUrl is assigned before the client and main page are
-                                // rebuilt, so both are created after the new address is in place.
+                                // rebuilt, so both are created after the new address is in place;
+                                // a login page stays, as no one is signed in.
                                 ResourceUrl = getFiltert.NewURL;
 
                                 rcs = new RestClient();
 
-                                MainPage = new MainPage();
+                                if (!(MainPage is LoginPage))
+                                    MainPage = new MainPage();
 
                                 // The check is retried once against the new address; its result
                                 // decides what follows.

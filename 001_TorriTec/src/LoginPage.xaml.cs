@@ -127,7 +127,7 @@ namespace TorriTec
                     Password = Lg.EncryptData(EntryTelegram.Text.Trim(), MobileInitKey)
                 };
                 var resp = await App.rcs.ClientPostAsync<JSUser, JSUserResponse>("login", user);
-                if(resp != null && resp.Status && resp.Token != "" && resp.GUID != "")
+                if(resp != null && resp.Status && !string.IsNullOrEmpty(resp.Token) && !string.IsNullOrEmpty(resp.GUID))
                 {
                     testlogincount = 0;
                     Application.Current.Properties["InitKey"] = MobileInitKey;
@@ -144,7 +144,7 @@ namespace TorriTec
                     testlogincount++;
                     LabelError.Text = "متاسفانه کد وارد شده از ربات اشتباه است";
                     LabelError.IsVisible = true;
-                    EntryPassword.Text = string.Empty;
+                    EntryTelegram.Text = string.Empty;
                 }
                 this.IndicatorWait.IsVisible = false;
                 ButtonTelegram.IsEnabled = true;

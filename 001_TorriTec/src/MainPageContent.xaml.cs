@@ -282,7 +282,7 @@ namespace TorriTec {
                             bool isShownotfind = true;
                             if (!string.IsNullOrEmpty(SearchBarBox.Text) && SearchBarBox.Text.Length < 7 && SearchBarBox.Text.IndexOf(" ") == -1) {
                                 SearchResponse getItems = await App.rcs.ClientPostAsync<SearchRequest, SearchResponse>("searchfinished", new SearchRequest { Q = SearchBarBox.Text });
-                                if (getItems != null && getItems.Status && getItems.Items != null) {
+                                if (getItems != null && getItems.Status && getItems.Items != null && getItems.Items.Any()) {
                                     SearchShopItem sr = getItems.Items.FirstOrDefault();
                                     sr.NotifyR = new NotifyResources { IsShowMoreInfo = Lg.GetSettingsBool("SwitchMoreInfo"), IsShowAddToBasket = false, BasketCount = 0, IsShowSizesInFirstPage = true, LongPressCount = 0 };
                                     SearchShopItemList.Items.Clear();
@@ -410,9 +410,16 @@ namespace TorriTec {
             if (FastSearch) { Searchbartime = 1; FastSearch = false; }
             if (Searchbartask == null || Searchbartask.IsCompleted) {
                 Searchbartask = Task.Run(async () => {
-                    while (Searchbartime > 0) { System.Threading.Thread.Sleep(100); Searchbartime--; }
-                    SearchFilter.BackgroundColor = (!string.IsNullOrEmpty(SearchBarBox.Text) ? Color.FromHex("#cccccc") : Color.FromHex("#ffffff"));
-                    await SearchShopItemList.LoadItems(true, SearchBarBox.Text);
+                    // Text typed while a search loads refills the wait, so the loop searches again for it.
+                    do {
+                        while (Searchbartime > 0) { System.Threading.Thread.Sleep(100); Searchbartime--; }
+                        // The search bar and the filter button are views: they are read and set on the main thread.
+                        string q = await Device.InvokeOnMainThreadAsync(() => {
+                            SearchFilter.BackgroundColor = (!string.IsNullOrEmpty(SearchBarBox.Text) ? Color.FromHex("#cccccc") : Color.FromHex("#ffffff"));
+                            return SearchBarBox.Text;
+                        });
+                        await SearchShopItemList.LoadItems(true, q);
+                    } while (Searchbartime > 0);
                 });
             }
         }
@@ -609,7 +616,7 @@ namespace TorriTec {
                                 }
                                 LPM.CurrentSizeSelected = sssl;
                                 LPM.NotifyR.IsShowAddToBasket = true;
-                                SSLInBasket.BasketCount = 1;
+                                SSLInBasket.BasketCount = Math.Max(SSLInBasket.BasketCount, 1);
                                 LPM.NotifyR.BasketCount = SSLInBasket.BasketCount;
                                 break;
                             }

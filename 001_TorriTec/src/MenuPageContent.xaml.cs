@@ -125,6 +125,8 @@ namespace TorriTec
                             this.MenuBodyContent.Content = BodyContent;
                         }));
                     }
+                    // Cleared whatever came back, so a later refresh is not ignored.
+                    ProfileBusy = false;
                 });
             }
             return Task.FromResult(true);

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -113,8 +114,12 @@ namespace TorriTec.Tests
             Assert.Contains(@"BasketPostal ""هزینه ارسال با پیک موتوری (فقط تبریز) : 25,000 تومان""", screen);
             Assert.Contains(@"BasketSumsFinal ""مبلغ قابل پرداخت : 214,000 تومان""", screen);
             Assert.Contains(@"BasketSumsFinalHorofi ""دویست و چهارده هزار تومان""", screen);
-            Assert.Matches(@"\?fid=\d+&key=\w+$", PayLink(shop));
-            Assert.Contains("ButtonPay \"پرداخت و ثبت نهائی سفارش\" (disabled)", shop.Last);
+            var link = PayLink(shop);
+            Assert.Matches(@"\?fid=\d+&key=\w+$", link);
+            // Back from the browser unpaid, the user pays again: the same invoice's link opens.
+            shop.Tap("#ButtonPay");
+            shop.Wait(() => Regex.Matches(shop.Printed, "/Users/Pay.aspx").Count == 2);
+            Assert.Equal(new[] { link, link }, Regex.Matches(shop.Printed, @"\[browser\] (\S+)").Select(m => m.Groups[1].Value));
         }
 
         [Fact]

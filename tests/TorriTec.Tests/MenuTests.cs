@@ -188,7 +188,7 @@ namespace TorriTec.Tests
             OpenMenu(shop);
             Item(shop, 7);
             shop.Tap("#ButtonTel");
-            Assert.Contains("[browser] tel:04135550000", shop.Printed);
+            Assert.Contains("[activity] android.intent.action.VIEW tel:04135550000", shop.Printed);
             shop.Run("back");
             Assert.Contains("1.10", Item(shop, 8));
             shop.Tap("Button \"اطلاعات بیشتر\"");

@@ -147,6 +147,11 @@ namespace TorriTec.Tests
             Assert.Contains("\"2 عدد کالا در 2 آیتم انتخاب شده است\"", basket);
             Assert.Contains("کد : 1045", basket);
             Assert.Contains("کد : 1044", basket);
+            // Picking the size again keeps a count raised in the basket meanwhile.
+            Assert.Contains("\"3 عدد کالا در 2 آیتم انتخاب شده است\"", shop.Tap(@"^\s*Frame \(tap\)$"));
+            shop.Run("back");
+            basket = shop.Run("tap " + Nth(shop, "^\\s*Label \"42\"$", Regex.Matches(shop.Last, "Label \"42\"\n").Count));
+            Assert.Contains("\"3 عدد کالا در 2 آیتم انتخاب شده است\"", basket);
         }
 
         [Fact]

@@ -98,6 +98,23 @@ namespace TorriTec.Tests
         }
 
         [Fact]
+        public void UpdateOfferOverTheThanksTakesItsPlaceAndTheInvoiceStillOpens()
+        {
+            using var shop = new Shop(Shop.NewerVersion);
+            var link = PaidPurchaseLink(shop);
+            shop.Launch();
+            shop.Tap("#ButtonCancel");
+            shop.Type("#EntryUsername", "sara");
+            shop.Type("#EntryPassword", "sara12345");
+            shop.Tap("#ButtonLogin");
+            shop.Run("quit");
+            shop.Launch(link);
+            var screen = shop.Until("آخرین نسخه 1.11 از برنامه");
+            Assert.Contains("#ButtonCancel \"بله متوجه شدم\"", screen);
+            Assert.Contains("فاکتور شماره : 5001", shop.Tap("#ButtonCancel"));
+        }
+
+        [Fact]
         public void ReturnLinkRules()
         {
             using var shop = new Shop();

@@ -17,8 +17,8 @@ namespace TorriTec.Popups
             InitializeComponent();
 
             if (App.IsShowPopup)
-                PopupNavigation.Instance.PopAsync(true);
-            else
+                App.CloseShownPopup();
+            // The popup shown is closed first, so its caller goes on; this one is filled either way.
             {
                 if (!string.IsNullOrEmpty(title))
                 {
@@ -62,7 +62,7 @@ namespace TorriTec.Popups
             // create a new TaskCompletionSource object
             _tcs = new TaskCompletionSource<string>();
             if (App.IsShowPopup)
-                await _tcs.Task;
+                App.CloseShownPopup();
 
             // show the custom popup page
             await PopupNavigation.Instance.PushAsync(this, true);
@@ -77,7 +77,7 @@ namespace TorriTec.Popups
             await PopupNavigation.Instance.PopAsync(true);
             App.IsShowPopup = false;
             // set the task result
-            _tcs?.SetResult("BankSadad");
+            _tcs?.TrySetResult("BankSadad");
         }
 
         async void BankMellat_Clicked(object sender, System.EventArgs args)
@@ -85,7 +85,7 @@ namespace TorriTec.Popups
             await PopupNavigation.Instance.PopAsync(true);
             App.IsShowPopup = false;
             // set the task result
-            _tcs?.SetResult("BankMellat");
+            _tcs?.TrySetResult("BankMellat");
         }
 
         async void BankIkc_Clicked(object sender, System.EventArgs args)
@@ -93,7 +93,7 @@ namespace TorriTec.Popups
             await PopupNavigation.Instance.PopAsync(true);
             App.IsShowPopup = false;
             // set the task result
-            _tcs?.SetResult("BankIkc");
+            _tcs?.TrySetResult("BankIkc");
         }
 
         async void BankCartToCart_Clicked(object sender, System.EventArgs args)
@@ -101,7 +101,7 @@ namespace TorriTec.Popups
             await PopupNavigation.Instance.PopAsync(true);
             App.IsShowPopup = false;
             // set the task result
-            _tcs?.SetResult("BankCartToCart");
+            _tcs?.TrySetResult("BankCartToCart");
         }
 
         async void OnClose(object sender, System.EventArgs args)
@@ -109,14 +109,14 @@ namespace TorriTec.Popups
             await PopupNavigation.Instance.PopAsync(true);
             App.IsShowPopup = false;
             // set the task result
-            _tcs?.SetResult("");
+            _tcs?.TrySetResult("");
         }
 
         protected override bool OnBackgroundClicked()
         {
             App.IsShowPopup = false;
             // set the task result
-            _tcs?.SetResult("");
+            _tcs?.TrySetResult("");
             return base.OnBackgroundClicked();
         }
 
@@ -124,7 +124,7 @@ namespace TorriTec.Popups
         {
             App.IsShowPopup = false;
             // set the task result
-            _tcs?.SetResult("");
+            _tcs?.TrySetResult("");
             return base.OnBackButtonPressed();
         }
     }

@@ -17,8 +17,8 @@ namespace TorriTec.Popups
             InitializeComponent();
             if (App.IsShowPopup)
             {
-                PopupNavigation.Instance.PopAsync(true);
-                return;
+                // The popup shown is closed first, so its caller goes on.
+                App.CloseShownPopup();
             }
             if (!string.IsNullOrEmpty(title))
             {
@@ -70,32 +70,32 @@ namespace TorriTec.Popups
         {
             await PopupNavigation.Instance.PopAsync(true);
             App.IsShowPopup = false;
-            _tcs?.SetResult(true);
+            _tcs?.TrySetResult(true);
         }
         private async void ButtonCancel_Clicked(object sender, EventArgs args)
         {
             await PopupNavigation.Instance.PopAsync(true);
             App.IsShowPopup = false;
-            _tcs?.SetResult(false);
+            _tcs?.TrySetResult(false);
         }
         private async void OnClose(object sender, EventArgs args)
         {
             await PopupNavigation.Instance.PopAsync(true);
             App.IsShowPopup = false;
-            _tcs?.SetResult(false);
+            _tcs?.TrySetResult(false);
         }
 
         protected override bool OnBackgroundClicked()
         {
             App.IsShowPopup = false;
-            _tcs?.SetResult(false);
+            _tcs?.TrySetResult(false);
             return base.OnBackgroundClicked();
         }
 
         protected override bool OnBackButtonPressed()
         {
             App.IsShowPopup = false;
-            _tcs?.SetResult(false);
+            _tcs?.TrySetResult(false);
             return base.OnBackButtonPressed();
         }
     }

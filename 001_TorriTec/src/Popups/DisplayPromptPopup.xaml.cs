@@ -20,9 +20,9 @@ namespace TorriTec.Popups
 
             if (App.IsShowPopup)
             {
-                PopupNavigation.Instance.PopAsync(true);
+                App.CloseShownPopup();
             }
-            else
+            // The popup shown is closed first, so its caller goes on; this one is filled either way.
             {
                 //Check input define
                 if (maxLength == -1)
@@ -42,6 +42,7 @@ namespace TorriTec.Popups
                 if (keyb != null)
                 {
                     EntryText.Keyboard = keyb;
+                    EditorText.Keyboard = keyb;
                 }
 
                 //Show LabelTitle
@@ -126,7 +127,7 @@ namespace TorriTec.Popups
             {
                 await PopupNavigation.Instance.PopAsync(true);
                 App.IsShowPopup = false;
-                _tcs?.SetResult(retvalue);//Successful
+                _tcs?.TrySetResult(retvalue);//Successful
             }
             else
             {
@@ -140,27 +141,27 @@ namespace TorriTec.Popups
         {
             await PopupNavigation.Instance.PopAsync(true);
             App.IsShowPopup = false;
-            _tcs?.SetResult("");
+            _tcs?.TrySetResult("");
         }
 
         private async void OnClose(object sender, EventArgs args)
         {
             await PopupNavigation.Instance.PopAsync(true);
             App.IsShowPopup = false;
-            _tcs?.SetResult("");
+            _tcs?.TrySetResult("");
         }
 
         protected override bool OnBackgroundClicked()
         {
             App.IsShowPopup = false;
-            _tcs?.SetResult("");
+            _tcs?.TrySetResult("");
             return base.OnBackgroundClicked();
         }
 
         protected override bool OnBackButtonPressed()
         {
             App.IsShowPopup = false;
-            _tcs?.SetResult("");
+            _tcs?.TrySetResult("");
             return base.OnBackButtonPressed();
         }
     }

@@ -19,8 +19,8 @@ namespace TorriTec.Popups
         public EditFactorDetPopup(FactorDetItem FdetItm)
         {
             InitializeComponent();
-            if (App.IsShowPopup) PopupNavigation.Instance.PopAsync(true);
-            else
+            if (App.IsShowPopup) App.CloseShownPopup();
+            // The popup shown is closed first, so its caller goes on; this one is filled either way.
             {
                 ButtonAccept.Text = "ویرایش";
                 ButtonCancel.Text = "لغو";
@@ -102,7 +102,7 @@ namespace TorriTec.Popups
             {
                 await PopupNavigation.Instance.PopAsync(true);
                 App.IsShowPopup = false;
-                _tcs?.SetResult(new XPickerItem { ID = selectedSizeID, Title = selectedSizeSt });
+                _tcs?.TrySetResult(new XPickerItem { ID = selectedSizeID, Title = selectedSizeSt });
             }
         }
 
@@ -110,27 +110,27 @@ namespace TorriTec.Popups
         {
             await PopupNavigation.Instance.PopAsync(true);
             App.IsShowPopup = false;
-            _tcs?.SetResult(null);
+            _tcs?.TrySetResult(null);
         }
 
         private async void OnClose(object sender, EventArgs args)
         {
             await PopupNavigation.Instance.PopAsync(true);
             App.IsShowPopup = false;
-            _tcs?.SetResult(null);
+            _tcs?.TrySetResult(null);
         }
 
         protected override bool OnBackgroundClicked()
         {
             App.IsShowPopup = false;
-            _tcs?.SetResult(null);
+            _tcs?.TrySetResult(null);
             return base.OnBackgroundClicked();
         }
 
         protected override bool OnBackButtonPressed()
         {
             App.IsShowPopup = false;
-            _tcs?.SetResult(null);
+            _tcs?.TrySetResult(null);
             return base.OnBackButtonPressed();
         }
     }

@@ -18,8 +18,8 @@ namespace TorriTec.Popups
 
             if (App.IsShowPopup)
             {
-                PopupNavigation.Instance.PopAsync();//關掉popup
-                return;
+                // The popup shown is closed first, so its caller goes on.
+                App.CloseShownPopup();
             }
 
             if (!string.IsNullOrEmpty(title))
@@ -76,41 +76,41 @@ namespace TorriTec.Popups
         {
             await PopupNavigation.Instance.PopAsync();
             App.IsShowPopup = false;
-            _tcs?.SetResult(1);
+            _tcs?.TrySetResult(1);
         }
 
         async void ButtonSelectB_Clicked(object sender, EventArgs args)
         {
             await PopupNavigation.Instance.PopAsync();
             App.IsShowPopup = false;
-            _tcs?.SetResult(2);
+            _tcs?.TrySetResult(2);
         }
 
         async void ButtonSelectC_Clicked(object sender, EventArgs args)
         {
             await PopupNavigation.Instance.PopAsync();
             App.IsShowPopup = false;
-            _tcs?.SetResult(3);
+            _tcs?.TrySetResult(3);
         }
 
         async void OnClose(object sender, EventArgs args)
         {
             await PopupNavigation.Instance.PopAsync();
             App.IsShowPopup = false;
-            _tcs?.SetResult(0);
+            _tcs?.TrySetResult(0);
         }
 
         protected override bool OnBackgroundClicked()
         {
             App.IsShowPopup = false;
-            _tcs?.SetResult(0);
+            _tcs?.TrySetResult(0);
             return base.OnBackgroundClicked();
         }
 
         protected override bool OnBackButtonPressed()
         {
             App.IsShowPopup = false;
-            _tcs?.SetResult(0);
+            _tcs?.TrySetResult(0);
             return base.OnBackButtonPressed();
         }
     }

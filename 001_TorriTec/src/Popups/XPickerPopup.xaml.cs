@@ -21,10 +21,9 @@ namespace TorriTec.Popups
             InitializeComponent();
             if (App.IsShowPopup)
             {
-                PopupNavigation.Instance.PopAsync();
-                return;
+                App.CloseShownPopup();
             }
-            else
+            // The popup shown is closed first, so its caller goes on; this one is filled either way.
             {
                 if (!string.IsNullOrEmpty(title))
                 {
@@ -79,7 +78,7 @@ namespace TorriTec.Popups
             ((ListView)sender).SelectedItem = null;
             await PopupNavigation.Instance.PopAsync();
             App.IsShowPopup = false;
-            _tcs?.SetResult(selecteditm);
+            _tcs?.TrySetResult(selecteditm);
         }
 
         // Close Popup pag wheb cancel button clicked
@@ -87,7 +86,7 @@ namespace TorriTec.Popups
         {
             await PopupNavigation.Instance.PopAsync();
             App.IsShowPopup = false;
-            _tcs?.SetResult(null);
+            _tcs?.TrySetResult(null);
         }
 
         //Close Popup pag wheb cancel Xclose clicked
@@ -95,20 +94,20 @@ namespace TorriTec.Popups
         {
             await PopupNavigation.Instance.PopAsync();
             App.IsShowPopup = false;
-            _tcs?.SetResult(null);
+            _tcs?.TrySetResult(null);
         }
 
         protected override bool OnBackgroundClicked()
         {
             App.IsShowPopup = false;
-            _tcs?.SetResult(null);
+            _tcs?.TrySetResult(null);
             return base.OnBackgroundClicked();
         }
 
         protected override bool OnBackButtonPressed()
         {
             App.IsShowPopup = false;
-            _tcs?.SetResult(null);
+            _tcs?.TrySetResult(null);
             return base.OnBackButtonPressed();
         }
     }

@@ -183,6 +183,7 @@ namespace TorriTec.Views
                             }
                         }
                         App.IsShowBasketFinalPage = false;
+                        LabelAlert.AbortAnimation("AnimationLabelAlert");
                         await Navigation.PopModalAsync();
                         return;
                     }
@@ -222,6 +223,13 @@ namespace TorriTec.Views
                         StackLayoutCalculatePrice.Opacity = 1;
                     }
                     IsOKGo = true;
+                }
+                else
+                {
+                    // No price came back: the area is given back, so the user can change the order and try again.
+                    ActivityIndicatorCalculatePrice.IsRunning = false;
+                    StackLayoutCalculatePrice.IsEnabled = true;
+                    StackLayoutCalculatePrice.Opacity = 1;
                 }
             });
         }
@@ -377,6 +385,7 @@ namespace TorriTec.Views
                 PostalCode = EntryPostalCode.Text
             };
             App.IsShowBasketFinalPage = false;
+            LabelAlert.AbortAnimation("AnimationLabelAlert");
             Navigation.PopModalAsync();
             return true;
         }
@@ -437,8 +446,8 @@ namespace TorriTec.Views
                 {
                     DependencyService.Get<IToast>().Show("نحوه ارسال مورد قبول واقع نشد. لطفاً با پشتیبانی تماس بگیرید");
                 }
-                CalculatePrice();
             }
+            CalculatePrice();
         }
         private void OnButtonClearClick(object sender, EventArgs e)
         {
@@ -668,7 +677,7 @@ namespace TorriTec.Views
                 sendername = "";
             }
 
-            if (NahvehErsalID < 0)
+            if (NahvehErsalID <= 0)
             {
                 await new DisplayAlertPopup("توجه", "لطفاً نحوه ارسال را به دقت وارد نمائید!", "بله متوجه شدم", "", 1).Show();
                 PickerNahvehErsal.Focus();
@@ -681,7 +690,7 @@ namespace TorriTec.Views
                 return;
             }
 
-            if (NahvehPardakhtID < 0)
+            if (NahvehPardakhtID <= 0)
             {
                 await new DisplayAlertPopup("توجه", "لطفاً نحوه پرداخت را به دقت وارد نمائید!", "بله متوجه شدم", "", 1).Show();
                 PickerNahvehPardakht.Focus();
@@ -707,7 +716,7 @@ namespace TorriTec.Views
                     await Task.Delay(100);
                     --timeout;
                 }
-                ButtonPay.IsEnabled = false;
+                ButtonPay.IsEnabled = true;
                 if (IsOKGo && !string.IsNullOrEmpty(randomkey))
                 {
 
@@ -749,6 +758,10 @@ namespace TorriTec.Views
                             }
                         }
                     }
+                    // The page stays for another try: the same random key brings back the same invoice.
+                    ActivityIndicatorCalculatePrice.IsRunning = false;
+                    StackLayoutCalculatePrice.IsEnabled = true;
+                    StackLayoutCalculatePrice.Opacity = 1;
                 }
                 else
                 {

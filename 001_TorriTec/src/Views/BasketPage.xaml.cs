@@ -173,7 +173,7 @@ namespace TorriTec.Views
                 BasketItem item = (BasketItem)galleryGesture.CommandParameter;
                 if (item != null)
                 {
-                    SearchShopItem goitem = SearchShopItemList.Items.FirstOrDefault(x => x.PID == item.PPID);
+                    SearchShopItem goitem = SearchShopItemList.Items?.FirstOrDefault(x => x.PID == item.PPID);
                     if (goitem != null)
                     {
                         await Navigation.PushModalAsync(new CommentsPage(goitem));

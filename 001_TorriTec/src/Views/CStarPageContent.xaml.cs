@@ -20,6 +20,9 @@ namespace TorriTec.Views
         protected override async void OnDisappearing()
         {
             base.OnDisappearing();
+            // The page only disappears to close (every button that covers it sets Popthis), so its
+            // endless animation ends here.
+            LabelCommingsoon.AbortAnimation("AnimationLabelAlert");
 
             if (Popthis)
             {

@@ -17,7 +17,7 @@ namespace TorriTec.Views
         {
             string ShopTel = MainPageInto.GetProfile.ShopTel;
             // The tel: scheme passes the number to the phone dialer.
-            await Browser.OpenAsync("tel:" + ShopTel, BrowserLaunchMode.SystemPreferred);
+            await Launcher.OpenAsync("tel:" + ShopTel);
         }
 
         protected async void OnDismissButtonClicked(object sender, EventArgs args)

@@ -19,6 +19,8 @@ namespace TorriTec.Views
         private readonly LgC Lg = new LgC();
         private int CurrentPageNum = 1;
         private int statusfilter = -1;
+        // The request of the latest load; the reply of an earlier one is dropped.
+        private FactorListRequest LastRequest;
         public FactorsPage()
         {
             InitializeComponent();
@@ -57,8 +59,12 @@ namespace TorriTec.Views
             Device.BeginInvokeOnMainThread(async () =>
             {
                 FactorListRequest searchreq = new FactorListRequest() { Q = searchst, RowNumber = pagenum, FactorID = 0 , StatusID = statusfilter };
+                LastRequest = searchreq;
 
                 FactorListResponse getresp = await App.rcs.ClientPostAsync<FactorListRequest, FactorListResponse>("factors", searchreq);
+                // A search or filter started meanwhile owns the list and the page number now.
+                if (searchreq != LastRequest)
+                    return;
                 if (getresp != null && getresp.Status)
                 {
                     if (getresp.Infos != null)
@@ -150,12 +156,12 @@ namespace TorriTec.Views
                         Thread.Sleep(100);
                         Searchbartime--;
                     }
-                    // Cleared so the new search is not dropped behind a page load that is still
-                    // running.
-                    IsPageBusy = false;
-                    CurrentPageNum = 1;
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        // Cleared so the new search is not dropped behind a page load that is still
+                        // running.
+                        IsPageBusy = false;
+                        CurrentPageNum = 1;
                         LoadFactors(SearchBarBox.Text, CurrentPageNum);
                     });
                 });
@@ -192,6 +198,8 @@ namespace TorriTec.Views
                 statusfilter = res.ID;
                 CurrentPageNum = 1;
                 SearchFilter.BackgroundColor = (statusfilter > -1) ? Color.FromHex("#cccccc") : Color.FromHex("#ffffff"); 
+                // As for a new search, a page load still running does not hold the filter back.
+                IsPageBusy = false;
                 LoadFactors(SearchBarBox.Text, CurrentPageNum);
             }
         }

@@ -114,7 +114,7 @@ namespace TorriTec.Views
                     if (GroupBoxListItems.Count > blocktImageindex)
                     {
                         GroupBoxListItem groupBoxItem = GroupBoxListItems[blocktImageindex];
-                        itemPath = groupBoxItem.Picture;
+                        itemPath = groupBoxItem.Picture ?? "";
                         itemLink = groupBoxItem.Link;
                     }
                     blocktImageindex++;

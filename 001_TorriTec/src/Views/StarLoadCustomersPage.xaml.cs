@@ -26,6 +26,9 @@ namespace TorriTec.Views
 
         int CurrentPageNum = 1;
 
+        // The request of the latest load; the reply of an earlier one is dropped.
+        CustomerListRequest LastRequest;
+
         public StarLoadCustomersPage()
         {
             InitializeComponent();
@@ -45,7 +48,12 @@ namespace TorriTec.Views
             IsPageBusy = true;
             Device.BeginInvokeOnMainThread(async () =>
             {
-                var getresp = await App.rcs.ClientPostAsync<CustomerListRequest, CustomerListResponse>("customerlist", new CustomerListRequest { Q = searchst, RowNumber = pagenum });
+                var request = new CustomerListRequest { Q = searchst, RowNumber = pagenum };
+                LastRequest = request;
+                var getresp = await App.rcs.ClientPostAsync<CustomerListRequest, CustomerListResponse>("customerlist", request);
+                // A search started meanwhile owns the list and the page number now.
+                if (request != LastRequest)
+                    return;
                 if (getresp != null && getresp.Status && getresp.Items != null)
                 {
                     foreach (var readitem in getresp.Items)
@@ -81,10 +89,10 @@ namespace TorriTec.Views
                         System.Threading.Thread.Sleep(100);
                         Searchbartime--;
                     }
-                    IsPageBusy = false;
-                    CurrentPageNum = 1;
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        IsPageBusy = false;
+                        CurrentPageNum = 1;
                         LoadCustomer(SearchBarBox.Text, CurrentPageNum);
                     });
                 });
