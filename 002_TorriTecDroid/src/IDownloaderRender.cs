@@ -47,10 +47,12 @@ namespace TorriTec.Droid
             Directory.CreateDirectory(extPictures);
             domode = mode;
             string bgfilename = SettingsList[0];
-            // Only the counters are reset. stlist and stlistOther keep paths from earlier calls on
-            // this instance, and those paths are scanned and reported again.
+            // The counters and the path lists start anew, so paths of earlier calls on this instance
+            // are neither laid out nor reported again.
             FileCompleteCount = 0;
             AllFileCount = 0;
+            stlist.Clear();
+            stlistOther.Clear();
             // Blank URLs are not counted. They also fail at the Uri constructor and never reach
             // FinalCheck, so the totals still match.
             foreach (var z in urlsList) // url배열
@@ -116,8 +118,15 @@ namespace TorriTec.Droid
                                     var localuc = new WebClient();
                                     // This call is synchronous, so the background file exists
                                     // before any completion can reach GroupPicCreate. An existing
-                                    // file is never fetched again.
-                                    localuc.DownloadFile(new Uri(bgurl), bgpath);
+                                    // file is never fetched again. A background the server lacks
+                                    // is left out, and the main image below is still fetched.
+                                    try
+                                    {
+                                        localuc.DownloadFile(new Uri(bgurl), bgpath);
+                                    }
+                                    catch
+                                    {
+                                    }
                                     localuc.Dispose();
                                 }
 

@@ -30,6 +30,10 @@ namespace TorriTec.Droid
                 // Stays null for a plain Image, in which case both listeners do nothing.
                 _view = e.NewElement as LongPressImage;
             }
+            // The listeners read _view, so they are added once, with the first element; a later one
+            // (a recycled cell) only replaces _view.
+            if (e.OldElement != null)
+                return;
 
             Control.SoundEffectsEnabled = true;
             Control.LongClickable = true;

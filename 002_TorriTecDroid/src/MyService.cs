@@ -17,7 +17,7 @@ namespace TorriTec.Droid
     public class MyService : Service
     {
         /// <summary>
-        /// Delay before the first check, in seconds.
+        /// Delay before the next check, in seconds: a minute for the first, then two hours.
         /// </summary>
         private int mTimer = 60;
 
@@ -37,10 +37,10 @@ namespace TorriTec.Droid
         public void DoWork()
         {
             Xamarin.Forms.Device.StartTimer(System.TimeSpan.FromSeconds(mTimer), () => {
+                mTimer = 7200;
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                 {
 
-                    mTimer = 7200;
                     RestClient rcs = new RestClient();
                     int thisversion = (int)Xamarin.Forms.Application.Current.Resources["Version"];
                     var getItems = await rcs.ClientPostAsync<VersionInfo, VersionResponse>("checkupgrade", new VersionInfo { Version = thisversion });
@@ -81,8 +81,10 @@ namespace TorriTec.Droid
 
                 });
 
-                //set it to true if you want to run the timer continuously 
-                return true;
+                // The timer keeps the interval it started with, so the next check gets a new one
+                // with mTimer's.
+                DoWork();
+                return false;
             });
         }
     }

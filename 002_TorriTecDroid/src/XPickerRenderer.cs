@@ -25,7 +25,8 @@ namespace TorriTec.Droid
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            Control.Click -= Control_Click;
+            if (Control != null)
+                Control.Click -= Control_Click;
             base.Dispose(disposing);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
@@ -47,9 +48,15 @@ namespace TorriTec.Tests
             shop.Run("notification 2");
             Assert.Matches(@"\[activity\] .*TorriTec\.Droid\.MainActivity title=محصولات جدید message=۵ مدل جدید مانتو و شومیز اضافه شد", shop.Printed);
 
-            // The next checks find nothing new to announce.
+            // The next check, two hours on, finds nothing new to announce.
+            shop.Run("wait 7200");
+            Assert.Equal(3, Regex.Matches(shop.Printed, @"\[notification\]").Count);
+            // With what was shown forgotten, the next minute still brings no check; the next two hours do.
+            File.Delete(Path.Combine(shop.Dir, "preferences.json"));
             shop.Run("wait 61");
             Assert.Equal(3, Regex.Matches(shop.Printed, @"\[notification\]").Count);
+            shop.Run("wait 7200");
+            Assert.Equal(6, Regex.Matches(shop.Printed, @"\[notification\]").Count);
         }
 
         [Fact]
