@@ -17,43 +17,44 @@ namespace TorriTec.Popups
             InitializeComponent();
 
             if (App.IsShowPopup)
-                App.CloseShownPopup();
-            // The popup shown is closed first, so its caller goes on; this one is filled either way.
             {
-                if (!string.IsNullOrEmpty(title))
-                {
-                    LabelTitle.Text = title;
-                    LabelTitle.IsVisible = true;
-                }
-                if (!string.IsNullOrEmpty(message))
-                {
-                    LabelMessage.Text = message;
-                    LabelMessage.IsVisible = true;
-                }
+                // The popup shown is closed first, so its caller goes on.
+                App.CloseShownPopup();
+            }
 
-                var bankNames = banknames.Split(',');
-                foreach (var bankName in bankNames)
-                {
-                    if (bankName == "BankSadad")
-                        BankSadad.IsVisible = true;
-                    else if (bankName == "BankMellat")
-                        BankMellat.IsVisible = true;
-                    else if (bankName == "BankIkc")
-                    {
-                        BankIkc.IsVisible = true;
-                        SplitLineBankIkc.IsVisible = true;
-                    }
-                    else if (bankName == "BankCartToCart")
-                    {
-                        BankCartToCart.IsVisible = true;
-                        SplitLineBottom.IsVisible = true;
-                    }
-                }
+            if (!string.IsNullOrEmpty(title))
+            {
+                LabelTitle.Text = title;
+                LabelTitle.IsVisible = true;
+            }
+            if (!string.IsNullOrEmpty(message))
+            {
+                LabelMessage.Text = message;
+                LabelMessage.IsVisible = true;
+            }
 
-                if (bankNames.Length >= 2)
+            var bankNames = banknames.Split(',');
+            foreach (var bankName in bankNames)
+            {
+                if (bankName == "BankSadad")
+                    BankSadad.IsVisible = true;
+                else if (bankName == "BankMellat")
+                    BankMellat.IsVisible = true;
+                else if (bankName == "BankIkc")
                 {
-                    SplitLine.IsVisible = true;
+                    BankIkc.IsVisible = true;
+                    SplitLineBankIkc.IsVisible = true;
                 }
+                else if (bankName == "BankCartToCart")
+                {
+                    BankCartToCart.IsVisible = true;
+                    SplitLineBottom.IsVisible = true;
+                }
+            }
+
+            if (bankNames.Length >= 2)
+            {
+                SplitLine.IsVisible = true;
             }
         }
 

@@ -18,66 +18,65 @@ namespace TorriTec.Popups
         {
             InitializeComponent();
 
+            // The popup shown is closed first, so its caller goes on.
             if (App.IsShowPopup)
             {
                 App.CloseShownPopup();
             }
-            // The popup shown is closed first, so its caller goes on; this one is filled either way.
+
+            //Check input define
+            if (maxLength == -1)
             {
-                //Check input define
-                if (maxLength == -1)
-                {
-                    EditorText.IsVisible = true;
-                    EditorText.Placeholder = placeholder;
-                }
-                else
-                {
-                    //Show EntryText
-                    EntryText.IsVisible = true;
-                    EntryText.MaxLength = maxLength;
-                    EntryText.Placeholder = placeholder;
-                }
+                EditorText.IsVisible = true;
+                EditorText.Placeholder = placeholder;
+            }
+            else
+            {
+                //Show EntryText
+                EntryText.IsVisible = true;
+                EntryText.MaxLength = maxLength;
+                EntryText.Placeholder = placeholder;
+            }
 
-                //Check keyboard
-                if (keyb != null)
-                {
-                    EntryText.Keyboard = keyb;
-                    EditorText.Keyboard = keyb;
-                }
+            //Check keyboard
+            if (keyb != null)
+            {
+                EntryText.Keyboard = keyb;
+                EditorText.Keyboard = keyb;
+            }
 
-                //Show LabelTitle
-                if (!string.IsNullOrEmpty(title))
-                {
-                    LabelTitle.Text = title;
-                    LabelTitle.IsVisible = true;
-                }
+            //Show LabelTitle
+            if (!string.IsNullOrEmpty(title))
+            {
+                LabelTitle.Text = title;
+                LabelTitle.IsVisible = true;
+            }
 
-                //Show LabelMessage
-                if (!string.IsNullOrEmpty(message))
-                {
-                    LabelMessage.Text = message;
-                    LabelMessage.IsVisible = true;
-                }
+            //Show LabelMessage
+            if (!string.IsNullOrEmpty(message))
+            {
+                LabelMessage.Text = message;
+                LabelMessage.IsVisible = true;
+            }
 
-                //Show ButtonAccept
-                if (!string.IsNullOrEmpty(accept))
-                {
-                    ButtonAccept.Text = accept;
-                    ButtonAccept.IsVisible = true;
-                }
+            //Show ButtonAccept
+            if (!string.IsNullOrEmpty(accept))
+            {
+                ButtonAccept.Text = accept;
+                ButtonAccept.IsVisible = true;
+            }
 
-                //Show ButtonCancel
-                if (!string.IsNullOrEmpty(cancel))
-                {
-                    ButtonCancel.Text = cancel;
-                    ButtonCancel.IsVisible = true;
-                }
+            //Show ButtonCancel
+            if (!string.IsNullOrEmpty(cancel))
+            {
+                ButtonCancel.Text = cancel;
+                ButtonCancel.IsVisible = true;
+            }
 
-                //Show SplitLine
-                if (!string.IsNullOrEmpty(accept) && !string.IsNullOrEmpty(cancel))
-                {
-                    SplitLine.IsVisible = true;
-                }
+            //Show SplitLine
+            if (!string.IsNullOrEmpty(accept) && !string.IsNullOrEmpty(cancel))
+            {
+                SplitLine.IsVisible = true;
             }
         }
 

@@ -19,50 +19,49 @@ namespace TorriTec.Popups
         public EditFactorDetPopup(FactorDetItem FdetItm)
         {
             InitializeComponent();
+            // The popup shown is closed first, so its caller goes on.
             if (App.IsShowPopup) App.CloseShownPopup();
-            // The popup shown is closed first, so its caller goes on; this one is filled either way.
+
+            ButtonAccept.Text = "ویرایش";
+            ButtonCancel.Text = "لغو";
+            currentSizeID = FdetItm.SizeID;
+            BindableLayout.SetItemsSource(CurrentFDetLay, new ObservableCollection<FactorDetItem> { FdetItm });
+            Device.BeginInvokeOnMainThread(async () =>
             {
-                ButtonAccept.Text = "ویرایش";
-                ButtonCancel.Text = "لغو";
-                currentSizeID = FdetItm.SizeID;
-                BindableLayout.SetItemsSource(CurrentFDetLay, new ObservableCollection<FactorDetItem> { FdetItm });
-                Device.BeginInvokeOnMainThread(async () =>
+                var getresult = await App.rcs.ClientPostAsync<EditFactorDetRequest, EditFactorDetListResponse>("chgfactordet", new EditFactorDetRequest
                 {
-                    var getresult = await App.rcs.ClientPostAsync<EditFactorDetRequest, EditFactorDetListResponse>("chgfactordet", new EditFactorDetRequest
+                    FactorDetItm = new FactorDetItem
                     {
-                        FactorDetItm = new FactorDetItem
-                        {
-                            CodeGrp = FdetItm.CodeGrp,
-                            Count = FdetItm.Count,
-                            Price = FdetItm.Price,
-                            SizeID = FdetItm.SizeID,
-                            SizeSt = FdetItm.SizeSt
-                        }
-                    });
-
-                    if (getresult != null && getresult.Status)
-                    {
-                        LoadSizeactivityIndicator.IsVisible = false;
-
-                        var itemcnt = 0;
-                        if (getresult.Items != null)
-                        {
-                            foreach (FactorDetItem slchild in getresult.Items)
-                            {
-                                itemcnt++;
-                                if (slchild.SizeID == FdetItm.SizeID)
-                                {
-                                    slchild.Picture = "#dddddd";
-                                    selectedSizeID = FdetItm.SizeID;
-                                    selectedSizeSt = FdetItm.SizeSt;
-                                }
-                            }
-                            BindableLayout.SetItemsSource(LayoutSizeLists, getresult.Items);
-                        }
-                        if (itemcnt == 0) NotFound.IsVisible = true;
+                        CodeGrp = FdetItm.CodeGrp,
+                        Count = FdetItm.Count,
+                        Price = FdetItm.Price,
+                        SizeID = FdetItm.SizeID,
+                        SizeSt = FdetItm.SizeSt
                     }
                 });
-            }
+
+                if (getresult != null && getresult.Status)
+                {
+                    LoadSizeactivityIndicator.IsVisible = false;
+
+                    var itemcnt = 0;
+                    if (getresult.Items != null)
+                    {
+                        foreach (FactorDetItem slchild in getresult.Items)
+                        {
+                            itemcnt++;
+                            if (slchild.SizeID == FdetItm.SizeID)
+                            {
+                                slchild.Picture = "#dddddd";
+                                selectedSizeID = FdetItm.SizeID;
+                                selectedSizeSt = FdetItm.SizeSt;
+                            }
+                        }
+                        BindableLayout.SetItemsSource(LayoutSizeLists, getresult.Items);
+                    }
+                    if (itemcnt == 0) NotFound.IsVisible = true;
+                }
+            });
         }
 
         private void LayoutSizeListsTapGestureRecognizer_Tapped(object sender, EventArgs e)

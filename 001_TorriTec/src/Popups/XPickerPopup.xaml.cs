@@ -19,33 +19,32 @@ namespace TorriTec.Popups
         public XPickerPopup(string title,ObservableCollection<TorriTec.Models.XPickerItem> xpikeritem,  string searchplaceholder="",string cancelTitle= "لغو")
         {
             InitializeComponent();
+            // The popup shown is closed first, so its caller goes on.
             if (App.IsShowPopup)
             {
                 App.CloseShownPopup();
             }
-            // The popup shown is closed first, so its caller goes on; this one is filled either way.
+
+            if (!string.IsNullOrEmpty(title))
             {
-                if (!string.IsNullOrEmpty(title))
-                {
-                    LabelTitle.Text = title;
-                    LabelTitle.IsVisible = true;
-                }
-                ilist = xpikeritem;
-                PopupList.ItemsSource = ilist;
-                if (ilist.Count <=10)
-                    PopupList.HeightRequest = ilist.Count * 45;
-                //Show search box if hase any placeholder
-                if (!string.IsNullOrEmpty(searchplaceholder))
-                {
-                    SearchBarBox.Placeholder = searchplaceholder;
-                    SearchBarBoxFrame.IsVisible = true;
-                }
-                //-Show Cancel buttom if cancel buttom text is not empty
-                if (!string.IsNullOrEmpty(cancelTitle))
-                {
-                    ButtonCancel.Text = cancelTitle;
-                    ButtonCancel.IsVisible = true;
-                }
+                LabelTitle.Text = title;
+                LabelTitle.IsVisible = true;
+            }
+            ilist = xpikeritem;
+            PopupList.ItemsSource = ilist;
+            if (ilist.Count <=10)
+                PopupList.HeightRequest = ilist.Count * 45;
+            //Show search box if hase any placeholder
+            if (!string.IsNullOrEmpty(searchplaceholder))
+            {
+                SearchBarBox.Placeholder = searchplaceholder;
+                SearchBarBoxFrame.IsVisible = true;
+            }
+            //-Show Cancel buttom if cancel buttom text is not empty
+            if (!string.IsNullOrEmpty(cancelTitle))
+            {
+                ButtonCancel.Text = cancelTitle;
+                ButtonCancel.IsVisible = true;
             }
         }
 
