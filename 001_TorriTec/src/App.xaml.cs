@@ -79,11 +79,7 @@ namespace TorriTec
                             {
                                 _ = await new DisplayAlertPopup("💯😍💜 با تشکر از خرید شما 💜😍💯", "📜 فاکتور شماره " + fid + " به مبلغ " + bsp + " تومان با موفقیت ایجاد گردید.\n\nبرای جزئیات بیشتر به قسمت فاکتورها مراجعه فرمائید.", "بستن و ادامه", "", 3).Show();
 
-                                // A bool's ToString gives "True", so only an enabled
-                                // SwitchFactorNotShow setting skips the invoice.
-                                string getshow = Lg.GetSettingsBool("SwitchFactorNotShow").ToString();
-
-                                if (getshow != "True")
+                                if (!Lg.GetSettingsBool("SwitchFactorNotShow"))
                                 {
                                     // show last factor
 
@@ -133,10 +129,10 @@ namespace TorriTec
                 var versionInfo = new VersionInfo
                 {
                     Version = thisversion,
-                    DeviceModel = DeviceInfo.Model.ToString(),
-                    Manufacturer = DeviceInfo.Manufacturer.ToString(),
-                    DeviceName = DeviceInfo.Name.ToString(),
-                    DeviceVersion = DeviceInfo.VersionString.ToString(),
+                    DeviceModel = DeviceInfo.Model,
+                    Manufacturer = DeviceInfo.Manufacturer,
+                    DeviceName = DeviceInfo.Name,
+                    DeviceVersion = DeviceInfo.VersionString,
                     Platform = DeviceInfo.Platform.ToString(),
                     Idiom = DeviceInfo.Idiom.ToString(),
                     DeviceType = DeviceInfo.DeviceType.ToString(),
@@ -156,16 +152,16 @@ namespace TorriTec
                         {
                             var content = await response.Content.ReadAsStringAsync();
 
-                            FilterResponse getFiltert = await Task.Run(() =>
+                            FilterResponse filterResponse = await Task.Run(() =>
                                 Newtonsoft.Json.JsonConvert.DeserializeObject<FilterResponse>(content)
                             );
 
-                            if (getFiltert.Status && !string.IsNullOrEmpty(getFiltert.NewURL))
+                            if (filterResponse.Status && !string.IsNullOrEmpty(filterResponse.NewURL))
                             {
                                 // ResourceUrl is assigned before the client and main page are
                                 // rebuilt, so both are created after the new address is in place;
                                 // a login page stays, as no one is signed in.
-                                ResourceUrl = getFiltert.NewURL;
+                                ResourceUrl = filterResponse.NewURL;
 
                                 rcs = new RestClient();
 

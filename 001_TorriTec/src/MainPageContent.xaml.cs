@@ -62,9 +62,8 @@ namespace TorriTec {
                 ShowHideLongPressMenuLayer(args);
             });
             MessagingCenter.Subscribe<BasketPage, int>(this, "NotifyBasketSum", (sender, args) => {
-                int x = args;
-                NotifyBasketSum.Text = x.ToString();
-                NotifyBasketSum.IsVisible = (x > 0 && x <= 999) ? true : false;
+                NotifyBasketSum.Text = args.ToString();
+                NotifyBasketSum.IsVisible = args > 0 && args <= 999;
             });
             Animation animation = new Animation();
             animation.Add(0, 0.5, new Animation(v => NotifyBasketSum.Scale = v, 0.8, 1.1, Easing.SpringIn));
@@ -107,7 +106,6 @@ namespace TorriTec {
                 Padding = 10,
                 IsVisible = false
             };
-            MainPageContent thisMainPageContent = this;
             collectionView = new CollectionView {
                 SelectionMode = SelectionMode.Single,
                 ItemsLayout = new GridItemsLayout(3, ItemsLayoutOrientation.Vertical),
@@ -148,7 +146,7 @@ namespace TorriTec {
                     itemImagetouch.SetBinding(LongPressImage.CommandParameterProperty, new Binding("."));
                     itemImagetouch.SetBinding(VisualElement.BackgroundColorProperty, new Binding("NotifyR.LongPressCount", BindingMode.Default, new CountToReturnConverter(), "#99eeeeee|#00000000"));
                     itemImagetouch.Tapped += (sender, e) => {
-                        if (((sender as LongPressImage).CommandParameter as SearchShopItem) is SearchShopItem item) {
+                        if ((sender as LongPressImage).CommandParameter is SearchShopItem item) {
                             if (LongPressSelectedCount > 0) {
                                 AddOrRemoveLongPressSelect(item);
                             } else {
@@ -157,7 +155,7 @@ namespace TorriTec {
                         }
                     };
                     itemImagetouch.LongPressed += (sender, e) => {
-                        if (((sender as LongPressImage).CommandParameter as SearchShopItem) is SearchShopItem item) {
+                        if ((sender as LongPressImage).CommandParameter is SearchShopItem item) {
                             AddOrRemoveLongPressSelect(item);
                         }
                     };
@@ -263,7 +261,6 @@ namespace TorriTec {
                 HeightRequest = 60,
                 Children = { IndicatorFooterLoading }
             };
-            thisMainPageContent.collectionView = collectionView;
             SearchShopItemList.Init();
             SearchShopItemList.LoadStarting += (sender, e) => {
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(() => {
@@ -318,9 +315,8 @@ namespace TorriTec {
             refreshView.Command = new Command(() => {
                 // IsRefreshing is true at this point.
                 // Asynchronously update the UI
-                Task taskLoadItem;
                 if (!SearchShopItemList.IsBusy && LongPressSelectedCount == 0) {
-                    taskLoadItem = Task.Run(async () => {
+                    _ = Task.Run(async () => {
                         await SearchShopItemList.LoadItems(true, SearchBarBox.Text);
                     }); // start a new task for the long lasting work
                 }
@@ -394,7 +390,7 @@ namespace TorriTec {
         }
 
         protected void OnMenuButtonClicked(object sender, EventArgs args) {
-            ((this.Parent as CarouselPage)).CurrentPage = (this.Parent as CarouselPage).Children[1];
+            (this.Parent as CarouselPage).CurrentPage = (this.Parent as CarouselPage).Children[1];
         }
 
         protected async void OnDirectClicked(object sender, EventArgs args) {
@@ -495,9 +491,9 @@ namespace TorriTec {
                         }
                     }
                 }
-                foreach (KeyValuePair<string, int> myisz in AllsizestitleCount) {
-                    if (myisz.Value == LongPressSelectedCount) {
-                        BasketSizeList.Add(new MenuList() { Key = myisz.Key, Picture = "basket96g.png", Description = myisz.Key });
+                foreach (KeyValuePair<string, int> sizeCount in AllsizestitleCount) {
+                    if (sizeCount.Value == LongPressSelectedCount) {
+                        BasketSizeList.Add(new MenuList() { Key = sizeCount.Key, Picture = "basket96g.png", Description = sizeCount.Key });
                     }
                 }
                 LongPressMenuLayer.IsVisible = true;
@@ -510,11 +506,11 @@ namespace TorriTec {
 
         protected void RemoveSelectedFromList() {
             IEnumerable<SearchShopItem> Lsitems = SearchShopItemList.Items.Where(x => x.NotifyR.LongPressCount > 0);
-            List<SearchShopItem> onedlist = new List<SearchShopItem>();
-            foreach (SearchShopItem sz in Lsitems) {
-                onedlist.Add(sz);
+            List<SearchShopItem> toRemove = new List<SearchShopItem>();
+            foreach (SearchShopItem item in Lsitems) {
+                toRemove.Add(item);
             }
-            foreach (SearchShopItem rm in onedlist) {
+            foreach (SearchShopItem rm in toRemove) {
                 SearchShopItemList.Items.Remove(rm);
             }
             ShowHideLongPressMenuLayer("remove");
@@ -532,12 +528,12 @@ namespace TorriTec {
                         List<string> PictureList = new List<string> {
                             slchild.Picture
                         };
-                        if (Lg.GetSettingsBool("SwitchNoSaveChart").ToString() == "False") {
+                        if (!Lg.GetSettingsBool("SwitchNoSaveChart")) {
                             if (!string.IsNullOrEmpty(slchild.OtherPicA)) {
                                 PictureList.Add(slchild.OtherPicA);
                             }
                         }
-                        if (Lg.GetSettingsBool("SwitchNoSaveBazshodeh").ToString() == "False") {
+                        if (!Lg.GetSettingsBool("SwitchNoSaveBazshodeh")) {
                             if (!string.IsNullOrEmpty(slchild.OtherPicB)) {
                                 PictureList.Add(slchild.OtherPicB);
                             }
@@ -548,7 +544,8 @@ namespace TorriTec {
                                 PictureList.Add(slchild.OtherPicD);
                             }
                         }
-                        if ((!Lg.GetSettingsBool("SwitchNoSaveClip")).ToString() == "False") {
+                        // SettingsPage stores SwitchNoSaveClip negated: true saves the clips.
+                        if (Lg.GetSettingsBool("SwitchNoSaveClip")) {
                             if (!string.IsNullOrEmpty(slchild.Video)) {
                                 PictureList.Add(slchild.Video);
                             }
@@ -629,9 +626,9 @@ namespace TorriTec {
         }
 
         private async void PinnedMsgTapGestureRecognizer_Tapped(object sender, EventArgs e) {
-            Grid gtkl = (Grid)sender;
-            if (gtkl.GestureRecognizers.Count > 0) {
-                TapGestureRecognizer gesture = (TapGestureRecognizer)gtkl.GestureRecognizers[0];
+            Grid pinnedMsgGrid = (Grid)sender;
+            if (pinnedMsgGrid.GestureRecognizers.Count > 0) {
+                TapGestureRecognizer gesture = (TapGestureRecognizer)pinnedMsgGrid.GestureRecognizers[0];
                 PinnedMsg PMsg = (PinnedMsg)gesture.BindingContext;
                 if (PMsg.Mode == 1) {
                     Lg.SetSettings("PinnedMsg" + PMsg.MsgID.ToString(), "off");
@@ -651,7 +648,7 @@ namespace TorriTec {
                         await Navigation.PushModalAsync(page, false);
                     }
                 }
-                gtkl.IsVisible = false;
+                pinnedMsgGrid.IsVisible = false;
             }
         }
     }

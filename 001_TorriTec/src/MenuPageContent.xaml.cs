@@ -120,10 +120,10 @@ namespace TorriTec
                         BodyContent.Children.Add(InternetErrorLabel);
                         BodyContent.Children.Add(CloseButton);
 
-                        Device.BeginInvokeOnMainThread(new Action(() =>
+                        Device.BeginInvokeOnMainThread(() =>
                         {
                             this.MenuBodyContent.Content = BodyContent;
-                        }));
+                        });
                     }
                     // Cleared whatever came back, so a later refresh is not ignored.
                     ProfileBusy = false;
@@ -395,10 +395,10 @@ namespace TorriTec
 
             BodyContent.Children.Add(settingsGrid);
 
-            Device.BeginInvokeOnMainThread(new Action(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 this.MenuBodyContent.Content = BodyContent;
-            }));
+            });
 
             ProfileBusy = false;
         }

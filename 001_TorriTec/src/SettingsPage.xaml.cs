@@ -83,18 +83,18 @@ namespace TorriTec
             string HashtagsValue = "";
             if (!string.IsNullOrEmpty(EditorHashtags.Text))
             {
-                var linesWithText = EditorHashtags.Text.Replace(System.Environment.NewLine, " ").Split(' ');
-                foreach (string line in linesWithText)
+                var words = EditorHashtags.Text.Replace(System.Environment.NewLine, " ").Split(' ');
+                foreach (string word in words)
                 {
-                    if (!string.IsNullOrWhiteSpace(line))
+                    if (!string.IsNullOrWhiteSpace(word))
                     {
-                        if (!line.Contains("#"))
+                        if (!word.Contains("#"))
                         {
-                            HashtagsValue += " #" + line;
+                            HashtagsValue += " #" + word;
                         }
                         else
                         {
-                            HashtagsValue += " " + line;
+                            HashtagsValue += " " + word;
                         }
                     }
                 }

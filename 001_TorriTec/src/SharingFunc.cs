@@ -110,10 +110,10 @@ namespace TorriTec
             }
             else if (mode == 5)
             {
-                string group = new DirectoryInfo(dir).GetFiles("Group_*.jpg").OrderByDescending(x => x.LastWriteTimeUtc).FirstOrDefault()?.FullName;
-                if (group != null)
+                string groupPicture = new DirectoryInfo(dir).GetFiles("Group_*.jpg").OrderByDescending(x => x.LastWriteTimeUtc).FirstOrDefault()?.FullName;
+                if (groupPicture != null)
                 {
-                    files = new string[] { group };
+                    files = new string[] { groupPicture };
                 }
             }
             ShareFileRequest[] requests = files.Select(x => new ShareFileRequest { Title = "اشتراک گذاری", File = new ShareFile(x) }).ToArray();

@@ -41,7 +41,7 @@ namespace TorriTec
         private Task<bool> LoadMainViewContentAsync()
         {
             // Actvity Indicator For Loding
-            var s = new ActivityIndicator
+            var IndicatorFooterLoading = new ActivityIndicator
             {
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -49,9 +49,7 @@ namespace TorriTec
                 IsVisible = false,
                 IsRunning = true
             };
-            ActivityIndicator IndicatorFooterLoading = s;
-            ShopDetailPage t = this;
-            t.collectionView = new CollectionView
+            collectionView = new CollectionView
             {
                 SelectionMode = SelectionMode.None,
                 Margin = new Thickness(0, 46, 0, 0),
@@ -66,7 +64,7 @@ namespace TorriTec
                         TextColor = Xamarin.Forms.Color.FromHex("#262626")
                     };
                     MarkSpan.SetBinding(Span.TextProperty, new Binding("Mark", BindingMode.Default, new Converter.ToCaseConverter(),"Lower", "{0}."));
-                    var GorupSpan = new Span
+                    var SiteSpan = new Span
                     {
                         Text = Application.Current.Resources["SiteNowww"] as string,
                         FontFamily = null,
@@ -81,7 +79,7 @@ namespace TorriTec
                         HorizontalOptions = LayoutOptions.StartAndExpand,
                         FormattedText = new FormattedString
                         {
-                            Spans = { MarkSpan, GorupSpan, }
+                            Spans = { MarkSpan, SiteSpan, }
                         }
                     };
                     var MenuSe = new ImageButton
@@ -141,21 +139,19 @@ namespace TorriTec
                                 CacheType = FFImageLoading.Cache.CacheType.All,
                                 LoadingDelay = 1,
                             };
-                                
-                            var myimage = image;
-                            myimage.SetBinding(CachedImage.LoadingPlaceholderProperty, "PictureLoading");
-                            myimage.SetBinding(CachedImage.SourceProperty, "Picture");
+                            image.SetBinding(CachedImage.LoadingPlaceholderProperty, "PictureLoading");
+                            image.SetBinding(CachedImage.SourceProperty, "Picture");
                             var pinchGesture = new PinchGestureRecognizer();
                             pinchGesture.PinchUpdated += async (sender, e) =>
                             {
                                 if (e.Status != GestureStatus.Started) return;
                                 MenuSelecteditem = null;
                                 
-                                await Navigation.PushModalAsync(new TorriTec.Views.ImageZoomPage(myimage.Source), false);
+                                await Navigation.PushModalAsync(new TorriTec.Views.ImageZoomPage(image.Source), false);
 
                             };
-                            myimage.GestureRecognizers.Add(pinchGesture);
-                            return myimage;
+                            image.GestureRecognizers.Add(pinchGesture);
+                            return image;
 
                         }),
                         VideoTemplate = new DataTemplate(() =>
@@ -167,7 +163,7 @@ namespace TorriTec
                                 BackgroundColor = Color.Black,
                                 HeightRequest = Application.Current.MainPage.Width / 4 * 5
                             };
-                            VideoWebView.SetBinding(WebView.SourceProperty, new Binding("Picture",BindingMode.Default, new Converter.WebViewVideoConverter(), "controls autoplay loop muted", null, null));
+                            VideoWebView.SetBinding(WebView.SourceProperty, new Binding("Picture",BindingMode.Default, new Converter.WebViewVideoConverter(), "controls autoplay loop muted"));
                             var VideoGrid= new Grid
                             {
                                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -449,16 +445,16 @@ namespace TorriTec
                         var VSizeTap = new TapGestureRecognizer();
                         VSizeTap.Tapped += (sender, e) =>
                         {
-                            var LayerSizeFrame = (Grid)sender;
-                            if (LayerSizeFrame.GestureRecognizers.Count > 0)
+                            var LayerSizeGrid = (Grid)sender;
+                            if (LayerSizeGrid.GestureRecognizers.Count > 0)
                             {
-                                var gesture = (TapGestureRecognizer)LayerSizeFrame.GestureRecognizers[0];
+                                var gesture = (TapGestureRecognizer)LayerSizeGrid.GestureRecognizers[0];
                                 var SelectedSizeItem = (Models.SearchShopSizeList)gesture.CommandParameter;
                                 if (SelectedSizeItem.Stock)
                                 {
                                     var NowSelect = SelectedSizeItem.Selected;
-                                    var OPItems = SearchShopItemList.Items.FirstOrDefault(x => x.PID == SelectedSizeItem.PPID);
-                                    foreach (var item in OPItems.SizesLists)
+                                    var ParentItem = SearchShopItemList.Items.FirstOrDefault(x => x.PID == SelectedSizeItem.PPID);
+                                    foreach (var item in ParentItem.SizesLists)
                                     {
                                         item.Selected = false;
                                     }
@@ -468,7 +464,7 @@ namespace TorriTec
                                         var BasKetItem = MainPageInto.BasketItems.FirstOrDefault(x => x.SPID == SelectedSizeItem.SPID);
                                         if (BasKetItem != null)
                                         {
-                                            OPItems.NotifyR.BasketCount = BasKetItem.BasketCount;
+                                            ParentItem.NotifyR.BasketCount = BasKetItem.BasketCount;
                                         }
                                         else
                                         {
@@ -478,25 +474,25 @@ namespace TorriTec
                                                 SPID = SelectedSizeItem.SPID,
                                                 BasketCount = 0,
                                                 Invoice = SelectedSizeItem.Invoice,
-                                                Code = OPItems.Code,
-                                                Title = OPItems.Title,
-                                                PictureSmall = OPItems.PictureSmall,
+                                                Code = ParentItem.Code,
+                                                Title = ParentItem.Title,
+                                                PictureSmall = ParentItem.PictureSmall,
                                                 SizeTitle = SelectedSizeItem.SizeTitle,
-                                                Price = OPItems.Price,
+                                                Price = ParentItem.Price,
                                                 BackColor = "#FFFFFF",
                                                 UpdatedInvoice = -1
                                             };
                                             MainPageInto.BasketItems.Add(BasKetItem);
-                                            OPItems.NotifyR.BasketCount = 0;
+                                            ParentItem.NotifyR.BasketCount = 0;
                                         }
-                                        OPItems.CurrentSizeSelected = SelectedSizeItem;
-                                        OPItems.NotifyR.IsShowAddToBasket = true;
+                                        ParentItem.CurrentSizeSelected = SelectedSizeItem;
+                                        ParentItem.NotifyR.IsShowAddToBasket = true;
                                         if (Lg.GetSettingsBool("SwitchAddToBasketFast"))
                                         {
-                                            if (((BasKetItem.BasketCount + 1) >= 0) && ((BasKetItem.BasketCount + 1) <= Math.Min(12, OPItems.CurrentSizeSelected.Invoice)))
+                                            if (((BasKetItem.BasketCount + 1) >= 0) && ((BasKetItem.BasketCount + 1) <= Math.Min(12, ParentItem.CurrentSizeSelected.Invoice)))
                                             {
                                                 BasKetItem.BasketCount += 1;
-                                                OPItems.NotifyR.BasketCount = BasKetItem.BasketCount;
+                                                ParentItem.NotifyR.BasketCount = BasKetItem.BasketCount;
                                                 MessagingCenter.Send(this, "RefreshBasket");
                                                 if (Lg.GetSettingsBool("SwitchAddToBasketGo"))
                                                 {
@@ -508,7 +504,7 @@ namespace TorriTec
                                                     });
                                                 }
                                             }
-                                            else if (OPItems.CurrentSizeSelected.Invoice > 12)
+                                            else if (ParentItem.CurrentSizeSelected.Invoice > 12)
                                             {
                                                 DependencyService.Get<IToast>().Show("برای خریدهای تعداد بالا با پشتیبانی تماس بگیرید");
                                             }
@@ -516,7 +512,7 @@ namespace TorriTec
                                     }
                                     else
                                     {
-                                        OPItems.NotifyR.IsShowAddToBasket = false;
+                                        ParentItem.NotifyR.IsShowAddToBasket = false;
                                         BasketBallon.IsVisible = false;
                                     }
                                 }
@@ -709,7 +705,7 @@ namespace TorriTec
                             SubFromBasket
                         }
                     };
-                    BasketList.SetBinding(VisualElement.IsVisibleProperty, new Binding("NotifyR.BasketCount", BindingMode.Default, new Converter.CountToBooleanConverter(), null));
+                    BasketList.SetBinding(VisualElement.IsVisibleProperty, new Binding("NotifyR.BasketCount", BindingMode.Default, new Converter.CountToBooleanConverter()));
                     var BasketButtons = new StackLayout
                     {
                         VerticalOptions = LayoutOptions.Center,
@@ -757,7 +753,7 @@ namespace TorriTec
                     MainGrid.Children.Add(Sizes, 0, 2);
                     MainGrid.Children.Add(BasketSection, 1, 2);
 
-                    var btMoreInfo = new Label
+                    var btMoreInfoComments = new Label
                     {
                         Text = "📝 بازخوردها",
                         TextColor = Color.Black,
@@ -766,18 +762,18 @@ namespace TorriTec
                         HorizontalOptions = LayoutOptions.End,
                         FontSize= 11
                     };
-                    btMoreInfo.SetBinding(VisualElement.IsVisibleProperty, "NotifyR.IsShowMoreInfo", BindingMode.Default, new NegateBooleanConverter());
+                    btMoreInfoComments.SetBinding(VisualElement.IsVisibleProperty, "NotifyR.IsShowMoreInfo", BindingMode.Default, new NegateBooleanConverter());
                     var btMoreInfoTap = new TapGestureRecognizer();
                     btMoreInfoTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
                     btMoreInfoTap.Tapped += async (sender, e) =>
                     {
-                        var frm = (Label)sender;
-                        frm.Opacity = 0.5;
+                        var label = (Label)sender;
+                        label.Opacity = 0.5;
                         await Task.Delay(100);
-                        frm.Opacity = 1;
-                        if (frm.GestureRecognizers.Count > 0)
+                        label.Opacity = 1;
+                        if (label.GestureRecognizers.Count > 0)
                         {
-                            var gesture = (TapGestureRecognizer)frm.GestureRecognizers[0];
+                            var gesture = (TapGestureRecognizer)label.GestureRecognizers[0];
                             var goitem = (Models.SearchShopItem)gesture.CommandParameter;
                             if (goitem != null)
                             {
@@ -785,16 +781,16 @@ namespace TorriTec
                             }
                         }
                     };
-                    btMoreInfo.GestureRecognizers.Add(btMoreInfoTap);
-                    var btMoreInfo1 = new Label
+                    btMoreInfoComments.GestureRecognizers.Add(btMoreInfoTap);
+                    var btMoreInfoAll = new Label
                     {
                         FontSize = 11,
                         HorizontalOptions = LayoutOptions.StartAndExpand
                     };
-                    btMoreInfo1.SetBinding(Label.TextProperty, new Binding("OtherAttr", BindingMode.Default, new TorriTec.Converter.OtherAttrFormatConverter(), ""));
-                    btMoreInfo1.SetBinding(VisualElement.IsVisibleProperty, "NotifyR.IsShowMoreInfo", BindingMode.Default);
+                    btMoreInfoAll.SetBinding(Label.TextProperty, new Binding("OtherAttr", BindingMode.Default, new TorriTec.Converter.OtherAttrFormatConverter(), ""));
+                    btMoreInfoAll.SetBinding(VisualElement.IsVisibleProperty, "NotifyR.IsShowMoreInfo", BindingMode.Default);
 
-                    var btMoreInfo2 = new Label
+                    var btMoreInfoHint = new Label
                     {
                         Text = " اطلاعات بیشتر...",
                         FontSize = 11,
@@ -804,8 +800,8 @@ namespace TorriTec
                         HeightRequest = 18,
                         TextColor = Color.Gray
                     };
-                    btMoreInfo2.SetBinding(VisualElement.IsVisibleProperty, "NotifyR.IsShowMoreInfo", BindingMode.Default, new NegateBooleanConverter());
-                    var btMoreInfo3 = new Label
+                    btMoreInfoHint.SetBinding(VisualElement.IsVisibleProperty, "NotifyR.IsShowMoreInfo", BindingMode.Default, new NegateBooleanConverter());
+                    var btMoreInfoFirstLine = new Label
                     {
                         FontSize = 11,
                         VerticalTextAlignment = TextAlignment.Center,
@@ -813,14 +809,14 @@ namespace TorriTec
                         HeightRequest = 18,
                         TextColor = Color.Black
                     };
-                    btMoreInfo3.SetBinding(VisualElement.IsVisibleProperty, "NotifyR.IsShowMoreInfo", BindingMode.Default, new NegateBooleanConverter());
-                    btMoreInfo3.SetBinding(Label.TextProperty, new Binding("OtherAttr", BindingMode.Default, new TorriTec.Converter.OtherAttrFormatConverter(), "Satr1", "{0} "));
+                    btMoreInfoFirstLine.SetBinding(VisualElement.IsVisibleProperty, "NotifyR.IsShowMoreInfo", BindingMode.Default, new NegateBooleanConverter());
+                    btMoreInfoFirstLine.SetBinding(Label.TextProperty, new Binding("OtherAttr", BindingMode.Default, new TorriTec.Converter.OtherAttrFormatConverter(), "Satr1", "{0} "));
 
                     var btMoreInfoStack = new StackLayout { Orientation = StackOrientation.Horizontal, VerticalOptions = LayoutOptions.Start };
-                    btMoreInfoStack.Children.Add(btMoreInfo3);
-                    btMoreInfoStack.Children.Add(btMoreInfo2);
-                    btMoreInfoStack.Children.Add(btMoreInfo);
-                    btMoreInfoStack.Children.Add(btMoreInfo1);
+                    btMoreInfoStack.Children.Add(btMoreInfoFirstLine);
+                    btMoreInfoStack.Children.Add(btMoreInfoHint);
+                    btMoreInfoStack.Children.Add(btMoreInfoComments);
+                    btMoreInfoStack.Children.Add(btMoreInfoAll);
                     var MoreInfoTap = new TapGestureRecognizer
                     {
                         NumberOfTapsRequired = 1
@@ -1076,18 +1072,18 @@ namespace TorriTec
         protected void PopMenuSeDotOnClicked(object sender, EventArgs e)
         {
 
-            var t = (ImageButton)sender;
+            var menuButton = (ImageButton)sender;
 
-            var o = (Models.SearchShopItem)((ImageButton)sender).CommandParameter;
-            if (o != null)
+            var item = (Models.SearchShopItem)menuButton.CommandParameter;
+            if (item != null)
             {
-                MenuSelecteditem = o;
+                MenuSelecteditem = item;
 
 
                 popupListSelect.IsVisible = true;
 
-                var LinQ = ((CollectionView)t.Parent.Parent.Parent);
-                LinQ.ScrollTo(MenuSelecteditem, position: ScrollToPosition.Start, animate: true);
+                var itemsList = (CollectionView)menuButton.Parent.Parent.Parent;
+                itemsList.ScrollTo(MenuSelecteditem, position: ScrollToPosition.Start, animate: true);
             }
         }
         private void OnpopupListSelectTapped(object sender, EventArgs e)
@@ -1099,24 +1095,24 @@ namespace TorriTec
         {
             if (MenuSelecteditem != null)
             {
-                var item = (CollectionView)sender;
-                if (item.SelectedItem != null)
+                var menuList = (CollectionView)sender;
+                if (menuList.SelectedItem != null)
                 {
-                    string SelectedKey = (((System.Collections.Generic.IReadOnlyList<object>)e.CurrentSelection).FirstOrDefault() as Models.MenuList)?.Key;
+                    string SelectedKey = (e.CurrentSelection.FirstOrDefault() as Models.MenuList)?.Key;
                     await Task.Delay(100);
-                    item.SelectedItem = null;
+                    menuList.SelectedItem = null;
                     popupListSelect.IsVisible = false;
                     SharingFunc SFunc = new SharingFunc();
                     List<List<string>> imagepathsList = new List<List<string>>();
                     var PictureList = new List<string>() { MenuSelecteditem.Picture };
-                    if (Lg.GetSettingsBool("SwitchNoSaveChart").ToString()=="False")
+                    if (!Lg.GetSettingsBool("SwitchNoSaveChart"))
                     {
                         if (!string.IsNullOrEmpty(MenuSelecteditem.OtherPicA))
                         {
                             PictureList.Add(MenuSelecteditem.OtherPicA);
                         }
                     }
-                    if (Lg.GetSettingsBool("SwitchNoSaveBazshodeh").ToString() == "False")
+                    if (!Lg.GetSettingsBool("SwitchNoSaveBazshodeh"))
                     {
                         if (!string.IsNullOrEmpty(MenuSelecteditem.OtherPicB))
                         {
@@ -1131,7 +1127,8 @@ namespace TorriTec
                             PictureList.Add(MenuSelecteditem.OtherPicD);
                         }
                     }
-                    if ((!Lg.GetSettingsBool("SwitchNoSaveClip")).ToString() == "False")
+                    // SettingsPage stores SwitchNoSaveClip negated: true saves the clips.
+                    if (Lg.GetSettingsBool("SwitchNoSaveClip"))
                     {
                         if (!string.IsNullOrEmpty(MenuSelecteditem.Video))
                         {
@@ -1146,12 +1143,12 @@ namespace TorriTec
                     switch (SelectedKey)
                     {
                         case "ViewPicture":
-                            var TellImageList = new List<ImageSource> { MenuSelecteditem.Picture,
+                            var ImageList = new List<ImageSource> { MenuSelecteditem.Picture,
                                                                         MenuSelecteditem.OtherPicA,
                                                                         MenuSelecteditem.OtherPicB,
                                                                         MenuSelecteditem.OtherPicC,
                                                                         MenuSelecteditem.OtherPicD,};
-                            await Navigation.PushModalAsync(new TorriTec.Views.FullScreenImagePage(TellImageList, MenuSelecteditem.Title), false);
+                            await Navigation.PushModalAsync(new TorriTec.Views.FullScreenImagePage(ImageList, MenuSelecteditem.Title), false);
                             break;
                         case "SaveToDisk":
                             ActivityIndicatorPage.IsVisible = true;

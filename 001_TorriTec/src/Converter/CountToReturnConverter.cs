@@ -12,10 +12,10 @@ namespace TorriTec.Converter
             {
                 // A parameter of the form "A|B" picks A for counts above zero and B for zero or
                 // below; the parts are not trimmed.
-                var LL = parameter.ToString().Split('|');
+                var parts = parameter.ToString().Split('|');
                 // Any number of parts other than two gives an empty string, as does a non-string
                 // parameter. E.g. "x|y" gives "x" for 2 and "y" for 0.
-                return LL.Length == 2 ? (int.Parse(value.ToString()) > 0 ? LL[0].ToString() : LL[1].ToString()) : "";
+                return parts.Length == 2 ? (int.Parse(value.ToString()) > 0 ? parts[0] : parts[1]) : "";
             }
             return "";
         }

@@ -13,15 +13,15 @@ namespace TorriTec.Converter
             if (parameter is string pstr)
             {
                 // A new LgC is made for each conversion.
-                var lgc1 = new LgC();
+                var lgc = new LgC();
                 // Only the first segment selects the method, and unknown keys give an empty
                 // string. FaStatus applies only with no further segment and returns a bool: true
                 // for 0 or 1.
                 var mparam = pstr.Split('|');
-                if (mparam[0].ToString() == "ToPol") return lgc1.ToPol(value);
-                else if (mparam[0].ToString() == "IntToTime") return lgc1.IntToTime((int)value);
-                else if (mparam[0].ToString() == "FormatDate") return lgc1.FormatDate((int)value, '/', 1);
-                else if (mparam[0].ToString() == "FaStatus" && mparam.Length == 1)
+                if (mparam[0] == "ToPol") return lgc.ToPol(value);
+                else if (mparam[0] == "IntToTime") return lgc.IntToTime((int)value);
+                else if (mparam[0] == "FormatDate") return lgc.FormatDate((int)value, '/', 1);
+                else if (mparam[0] == "FaStatus" && mparam.Length == 1)
                     return value.ToString() == "0" || value.ToString() == "1";
             }
             return "";

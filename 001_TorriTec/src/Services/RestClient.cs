@@ -62,16 +62,16 @@ namespace TorriTec.Services
             NoInternetMsg();
             return await Task.Run(() => JsonConvert.DeserializeObject<TOut>(""));
         }
-        public async Task<TOut> ClientPicUploadAsync<TOut>(string funcname, string FileUrl) where TOut : new()
+        public async Task<TOut> ClientPicUploadAsync<TOut>(string funcname, string filePath) where TOut : new()
         {
             try
             {
 
-                byte[] upfilebytes = File.ReadAllBytes(FileUrl);
+                byte[] upfilebytes = File.ReadAllBytes(filePath);
                 MultipartFormDataContent Dcont = new MultipartFormDataContent();
 
                 ByteArrayContent baContent = new ByteArrayContent(upfilebytes);
-                Dcont.Add(baContent, "File", Path.GetFileName(FileUrl));
+                Dcont.Add(baContent, "File", Path.GetFileName(filePath));
 
 
                 var response = await PostAsync(funcname, Dcont);

@@ -101,7 +101,7 @@ namespace TorriTec.Views
             // LoadCustomerInfo
             MessagingCenter.Subscribe<StarLoadCustomersPage, CustomerListItem>(this, "LoadCustomerInfo", (sender, arg) =>
             {
-                CustomerListItem readitem = arg as CustomerListItem;
+                CustomerListItem readitem = arg;
                 EntryMobile.Text = readitem.Mobile;
                 EntryNameFamily.Text = readitem.NameFamily;
                 PickerProvince.SelectedIndex = GetProvinceIndexFromID(readitem.ProvinceID);
@@ -121,11 +121,11 @@ namespace TorriTec.Views
                 EntryAddress.Text = memCustomer.Address;
                 EntryPostalCode.Text = memCustomer.PostalCode;
             }
-            var g = MainPageInto.GetProfile;
-            if (g != null)
+            var profile = MainPageInto.GetProfile;
+            if (profile != null)
             {
-                EntrySenderMobile.Text = g.SenderMobile;
-                EntrySenderName.Text = g.SenderNamefamily;
+                EntrySenderMobile.Text = profile.SenderMobile;
+                EntrySenderName.Text = profile.SenderNamefamily;
                 SwitchIsHamkar.IsToggled = (!string.IsNullOrEmpty(EntrySenderMobile.Text) && !string.IsNullOrEmpty(EntrySenderName.Text));
             }
             CalculatePrice();
@@ -235,12 +235,12 @@ namespace TorriTec.Views
         }
         protected void ShowHideStackTapped(object sender, EventArgs e)
         {
-            Label o = (Label)sender;
-            if (o.GestureRecognizers.Count > 0)
+            Label label = (Label)sender;
+            if (label.GestureRecognizers.Count > 0)
             {
-                TapGestureRecognizer t = (TapGestureRecognizer)o.GestureRecognizers[0];
-                string v = (string)t.CommandParameter;
-                switch (v)
+                TapGestureRecognizer tap = (TapGestureRecognizer)label.GestureRecognizers[0];
+                string stackName = (string)tap.CommandParameter;
+                switch (stackName)
                 {
                     case "Stack0":
                         Stack0.IsVisible = !Stack0.IsVisible;
@@ -294,12 +294,12 @@ namespace TorriTec.Views
             CityItems.Clear();
             PickerCity.IsVisible = false;
             PickerNahvehErsal.SelectedIndex = 0;
-            ProvinceItem selectedCountry = (ProvinceItem)PickerProvince.SelectedItem;
-            if (selectedCountry != null && selectedCountry.ID > 0)
+            ProvinceItem selectedProvince = (ProvinceItem)PickerProvince.SelectedItem;
+            if (selectedProvince != null && selectedProvince.ID > 0)
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    var getresp = await App.rcs.ClientPostAsync<CityRequest, CityResponse>("loadcity", new CityRequest() { ProvinceID = selectedCountry.ID });
+                    var getresp = await App.rcs.ClientPostAsync<CityRequest, CityResponse>("loadcity", new CityRequest() { ProvinceID = selectedProvince.ID });
                     if (getresp != null && getresp.Status && getresp.Items != null)
                     {
                         foreach (var readitem in getresp.Items)
@@ -491,7 +491,6 @@ namespace TorriTec.Views
                     {
                         s = s.Replace(postal, "").Replace(Lg.ToFarsiNumber(postal), "");
                     }
-                    string n = s;
                     if (string.IsNullOrEmpty(EntryMobile.Text))
                     {
                         EntryMobile.Text = mobile;
@@ -500,7 +499,7 @@ namespace TorriTec.Views
                     {
                         EntryPostalCode.Text = postal;
                     }
-                    EntryAddress.Text = n;
+                    EntryAddress.Text = s;
                 }
                 catch { }
             }
@@ -579,8 +578,8 @@ namespace TorriTec.Views
 
             string namefamily = EntryNameFamily.Text;
 
-            Models.ProvinceItem selectedCountry = PickerProvince.SelectedIndex > -1 ? (Models.ProvinceItem)PickerProvince.SelectedItem : null;
-            int provinceID = selectedCountry != null ? selectedCountry.ID : 0;
+            Models.ProvinceItem selectedProvince = PickerProvince.SelectedIndex > -1 ? (Models.ProvinceItem)PickerProvince.SelectedItem : null;
+            int provinceID = selectedProvince != null ? selectedProvince.ID : 0;
 
             Models.CityItem selectedCity = PickerCity.SelectedIndex > -1 ? (Models.CityItem)PickerCity.SelectedItem : null;
             int cityID = selectedCity != null ? selectedCity.ID : 0;

@@ -166,11 +166,11 @@ namespace TorriTec.Views
 
         protected async void OnBasketImageTapped(object sender, EventArgs args)
         {
-            CachedImage frm = (CachedImage)sender;
-            if (frm.GestureRecognizers.Count > 0)
+            CachedImage image = (CachedImage)sender;
+            if (image.GestureRecognizers.Count > 0)
             {
-                TapGestureRecognizer galleryGesture = (TapGestureRecognizer)frm.GestureRecognizers[0];
-                BasketItem item = (BasketItem)galleryGesture.CommandParameter;
+                TapGestureRecognizer tapGesture = (TapGestureRecognizer)image.GestureRecognizers[0];
+                BasketItem item = (BasketItem)tapGesture.CommandParameter;
                 if (item != null)
                 {
                     SearchShopItem goitem = SearchShopItemList.Items?.FirstOrDefault(x => x.PID == item.PPID);
@@ -213,8 +213,8 @@ namespace TorriTec.Views
             frm.Opacity = 1;
             if (frm.GestureRecognizers.Count > 0)
             {
-                TapGestureRecognizer galleryGesture = (TapGestureRecognizer)frm.GestureRecognizers[0];
-                BasketItem item = (BasketItem)galleryGesture.CommandParameter;
+                TapGestureRecognizer tapGesture = (TapGestureRecognizer)frm.GestureRecognizers[0];
+                BasketItem item = (BasketItem)tapGesture.CommandParameter;
                 if (item != null)
                 {
                     if (item.BasketCount + count >= 0)
@@ -253,7 +253,7 @@ namespace TorriTec.Views
 
         private static ImageSource ImageResource(string source)
         {
-            return (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = source }).ProvideValue(null);
+            return (ImageSource)new ImageResourceExtension { Source = source }.ProvideValue(null);
         }
 
         private void InitializeComponent()
@@ -424,7 +424,7 @@ namespace TorriTec.Views
             {
                 Text = "تکمیل و تائید سبد خرید",
                 ImageSource = ImageSource.FromFile("basketok96.png"),
-                ContentLayout = (Button.ButtonContentLayout)((IMarkupExtension)new ButtonContentLayoutExtension { ButtonContentLayout = "Left,-150|Left,-150|Right,10" }).ProvideValue(null),
+                ContentLayout = (Button.ButtonContentLayout)new ButtonContentLayoutExtension { ButtonContentLayout = "Left,-150|Left,-150|Right,10" }.ProvideValue(null),
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 BackgroundColor = Color.FromHex("#34A853"),
                 FontSize = 18
@@ -451,9 +451,9 @@ namespace TorriTec.Views
             Content = rootStack;
         }
 
-        private object CreateBasketItemView() => new eh { root = this }.LoadDataTemplate();
+        private object CreateBasketItemView() => new BasketItemTemplateLoader { root = this }.LoadDataTemplate();
 
-        private sealed partial class eh
+        private sealed class BasketItemTemplateLoader
         {
             internal BasketPage root;
 
@@ -556,7 +556,7 @@ namespace TorriTec.Views
                 addFrame.GestureRecognizers.Add(addTap);
                 addFrame.Content = new Image
                 {
-                    Source = ImageFromResource("plusw96.png"),
+                    Source = ImageResource("plusw96.png"),
                     WidthRequest = 14,
                     HeightRequest = 14
                 };
@@ -608,7 +608,7 @@ namespace TorriTec.Views
                 subtractFrame.GestureRecognizers.Add(subtractTap);
                 subtractFrame.Content = new Image
                 {
-                    Source = ImageFromResource("minesw96.png"),
+                    Source = ImageResource("minesw96.png"),
                     WidthRequest = 14,
                     HeightRequest = 14
                 };
@@ -678,12 +678,6 @@ namespace TorriTec.Views
                 if (Application.Current != null && Application.Current.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
                     return value;
                 throw new KeyNotFoundException(key);
-            }
-
-            private static ImageSource ImageFromResource(string source)
-            {
-                var extension = new ImageResourceExtension { Source = source };
-                return (ImageSource)((IMarkupExtension)extension).ProvideValue(null);
             }
         }
     }

@@ -359,14 +359,14 @@ namespace TorriTec.Views
             // PickerCity_SelectedIndexChanged with no city; the province and city checks there
             // stop that call before any prompt.
             CityItems.Clear();
-            ProvinceItem selectedCountry = (ProvinceItem) PickerProvince.SelectedItem;
-            if (selectedCountry != null && selectedCountry.ID > 0)
+            ProvinceItem selectedProvince = (ProvinceItem) PickerProvince.SelectedItem;
+            if (selectedProvince != null && selectedProvince.ID > 0)
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     CityRequest sendmodel = new()
                     {
-                        ProvinceID = selectedCountry.ID
+                        ProvinceID = selectedProvince.ID
                     };
                     CityResponse? getresp = await App.rcs.ClientPostAsync<CityRequest, CityResponse>("loadcity", sendmodel);
                     if (getresp != null && getresp.Status && getresp.Items != null)
@@ -418,8 +418,8 @@ namespace TorriTec.Views
             if (CanEdit && LastItem != null)
             {
                 // A SelectedIndex of -1 means nothing is chosen, and the ID then falls back to 0.
-                ProvinceItem selectedCountry = PickerProvince.SelectedIndex > -1 ? (ProvinceItem) PickerProvince.SelectedItem : null;
-                int provinceID = selectedCountry != null ? selectedCountry.ID : 0;
+                ProvinceItem selectedProvince = PickerProvince.SelectedIndex > -1 ? (ProvinceItem) PickerProvince.SelectedItem : null;
+                int provinceID = selectedProvince != null ? selectedProvince.ID : 0;
                 CityItem selectedCity = PickerCity.SelectedIndex > -1 ? (CityItem) PickerCity.SelectedItem : null;
                 int cityID = selectedCity != null ? selectedCity.ID : 0;
                 // Both IDs must be positive. This also ends the calls raised while the city list
@@ -453,7 +453,7 @@ namespace TorriTec.Views
                         // The server gets the province, city and text as separate fields, but the
                         // shown address joins them with spaces. For example, province "A", city
                         // "B" and text "C St 12" become "A B C St 12".
-                        LastItem.Address = selectedCountry.Title + " " + selectedCity.Title + " " + address;
+                        LastItem.Address = selectedProvince.Title + " " + selectedCity.Title + " " + address;
                         ObservableCollection<FactorListItem> items = new ObservableCollection<FactorListItem>
                         {
                             LastItem
@@ -563,7 +563,7 @@ namespace TorriTec.Views
         /// </summary>
         private static ObservableCollection<ProvinceItem> ProvinceItems { get; set; } = new ObservableCollection<ProvinceItem>();
 
-        private static ObservableCollection<CityItem> CityItems { get; set; } = new ObservableCollection<CityItem>() { };
+        private static ObservableCollection<CityItem> CityItems { get; set; } = new ObservableCollection<CityItem>();
 
         private void InitializeComponent()
         {
@@ -593,13 +593,7 @@ namespace TorriTec.Views
                 StyleId = "FactorPopUp"
             };
 
-            var templateLoader = new ItemTemplateLoader
-            {
-                root = this
-            };
-            var itemTemplate = new DataTemplate(templateLoader.LoadDataTemplate);
-            templateLoader.parentValues = new object[] { itemTemplate, FactorPopUp, scroll, frame, root, this };
-            BindableLayout.SetItemTemplate(FactorPopUp, itemTemplate);
+            BindableLayout.SetItemTemplate(FactorPopUp, new DataTemplate(LoadFactorTemplate));
 
             scroll.Content = FactorPopUp;
             frame.Content = scroll;
@@ -630,19 +624,6 @@ namespace TorriTec.Views
             root.Children.Add(pickerRow);
 
             this.Content = root;
-        }
-
-        private sealed partial class ItemTemplateLoader
-        {
-            /// <summary>
-            /// Filled after the template is built: the template, then its enclosing views from
-            /// innermost out, ending with the page.
-            /// </summary>
-            internal object[] parentValues;
-
-            internal FactorPopupPage root;
-
-            internal object LoadDataTemplate() => root.LoadFactorTemplate();
         }
 
         private static readonly Color SeparatorColor = new Color(0.8, 0.8, 0.8);
@@ -734,7 +715,7 @@ namespace TorriTec.Views
                 FlowDirection = FlowDirection.RightToLeft
             };
             itemsLayout.SetBinding(BindableLayout.ItemsSourceProperty, "FactorDetItems");
-            BindableLayout.SetItemTemplate(itemsLayout, new DataTemplate(LoadFactorDetItemTemplate));
+            BindableLayout.SetItemTemplate(itemsLayout, FactorDetItemTemplate);
             detailsLayout.Children.Add(itemsLayout);
             detailsLayout.Children.Add(CreateSeparator(Color.Black));
 
@@ -812,9 +793,7 @@ namespace TorriTec.Views
             return new BoxView { HeightRequest = 1, BackgroundColor = color, HorizontalOptions = LayoutOptions.FillAndExpand };
         }
 
-        private object LoadFactorDetItemTemplate() => LoadDataTemplate.CreateContent();
-
-        public DataTemplate LoadDataTemplate => new DataTemplate(() =>
+        public DataTemplate FactorDetItemTemplate => new DataTemplate(() =>
         {
             var PicImg = new FFImageLoading.Forms.CachedImage
             {

@@ -126,7 +126,7 @@ namespace TorriTec.Views
                     };
                     if (itemPath.Contains(".mp4"))
                     {
-                        WebViewVideoConverter ConvertVideo = new WebViewVideoConverter() as WebViewVideoConverter;
+                        WebViewVideoConverter ConvertVideo = new WebViewVideoConverter();
                         SLayout.Children.Add(new WebView
                         {
                             MinimumWidthRequest = 1080,
@@ -161,13 +161,13 @@ namespace TorriTec.Views
                         TapGestureRecognizer tap = new TapGestureRecognizer();
                         tap.Tapped += async (object sender, EventArgs e) =>
                         {
-                            var L = (StackLayout)sender;
-                            L.Opacity = 0.5;
+                            var layout = (StackLayout)sender;
+                            layout.Opacity = 0.5;
                             await Task.Delay(300);
-                            L.Opacity = 1;
-                            if (L.GestureRecognizers.Count > 0)
+                            layout.Opacity = 1;
+                            if (layout.GestureRecognizers.Count > 0)
                             {
-                                var gesture = (TapGestureRecognizer)L.GestureRecognizers[0];
+                                var gesture = (TapGestureRecognizer)layout.GestureRecognizers[0];
                                 GoToSearch((String)gesture.CommandParameter);
                             }
                         };
@@ -209,10 +209,10 @@ namespace TorriTec.Views
         }
         protected void GoGroupSearchButton(Object sender, EventArgs args)
         {
-            var L = (Frame)sender;
-            if (L.GestureRecognizers.Count > 0)
+            var frame = (Frame)sender;
+            if (frame.GestureRecognizers.Count > 0)
             {
-                var gesture = (TapGestureRecognizer)L.GestureRecognizers[0];
+                var gesture = (TapGestureRecognizer)frame.GestureRecognizers[0];
                 GoToSearch((String)gesture.CommandParameter);
             }
         }

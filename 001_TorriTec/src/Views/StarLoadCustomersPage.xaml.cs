@@ -100,7 +100,7 @@ namespace TorriTec.Views
         }
         protected async void OnCustomerListDoLoopChanged(object sender, SelectionChangedEventArgs e)
         {
-            var item = (e.CurrentSelection as IEnumerable<object>).FirstOrDefault() as CustomerListItem;
+            var item = e.CurrentSelection.FirstOrDefault() as CustomerListItem;
             if (item != null)
             {
                 MessagingCenter.Send(this, "LoadCustomerInfo", item);

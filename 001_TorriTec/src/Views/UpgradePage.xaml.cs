@@ -31,7 +31,7 @@ namespace TorriTec.Views
                 var thisversion = (int)Application.Current.Resources["Version"];
                 var thisversionTitle = (string)Application.Current.Resources["VersionTitle"];
 
-                VersionResponse getItems = await App.rcs.ClientPostAsync<VersionInfo, VersionResponse>("checkupgrade", new VersionInfo { Version = thisversion, DeviceModel = DeviceInfo.Model.ToString(), Manufacturer = DeviceInfo.Manufacturer.ToString(), DeviceName = DeviceInfo.Name.ToString(), DeviceVersion = DeviceInfo.VersionString.ToString(), Platform = DeviceInfo.Platform.ToString(), Idiom = DeviceInfo.Idiom.ToString(), DeviceType = DeviceInfo.DeviceType.ToString() });
+                VersionResponse getItems = await App.rcs.ClientPostAsync<VersionInfo, VersionResponse>("checkupgrade", new VersionInfo { Version = thisversion, DeviceModel = DeviceInfo.Model, Manufacturer = DeviceInfo.Manufacturer, DeviceName = DeviceInfo.Name, DeviceVersion = DeviceInfo.VersionString, Platform = DeviceInfo.Platform.ToString(), Idiom = DeviceInfo.Idiom.ToString(), DeviceType = DeviceInfo.DeviceType.ToString() });
                 if ((getItems != null) && (getItems.Status))
                 {
                     if (thisversion < getItems.LastVersion)
