@@ -23,8 +23,8 @@ namespace TorriTec.Droid
     /// </summary>
     public class IDownloaderRender : IDownloader
     {
-        private readonly List<String> stlist = new List<String>();
-        private readonly List<String> stlistOther = new List<String>();
+        private readonly List<String> mainImagePaths = new List<String>();
+        private readonly List<String> extraImagePaths = new List<String>();
         private int AllFileCount = 0;
         private int FileCompleteCount = 0;
 
@@ -32,7 +32,7 @@ namespace TorriTec.Droid
 
         private string BackgroundPath = "";
         private string GroupImagePath = "";
-        private int domode = 0;
+        private int downloadMode = 0;
 
         /// <summary>
         /// Each inner list starts with a main image followed by extra images. Downloads run
@@ -45,14 +45,14 @@ namespace TorriTec.Droid
         {
             string extPictures = Path.Combine(Environment.GetExternalStoragePublicDirectory(Environment.DirectoryPictures).AbsolutePath, folder);
             Directory.CreateDirectory(extPictures);
-            domode = mode;
+            downloadMode = mode;
             string bgfilename = SettingsList[0];
             // The counters and the path lists start anew, so paths of earlier calls on this instance
             // are neither laid out nor reported again.
             FileCompleteCount = 0;
             AllFileCount = 0;
-            stlist.Clear();
-            stlistOther.Clear();
+            mainImagePaths.Clear();
+            extraImagePaths.Clear();
             // Blank URLs are not counted. They also fail at the Uri constructor and never reach
             // FinalCheck, so the totals still match.
             foreach (var z in urlsList) // url배열
@@ -77,17 +77,17 @@ namespace TorriTec.Droid
                     // Example: newfilename "P1" with a URL ending "a.jpg" gives "P1.jpg". Every
                     // list's main image gets this same name unless newfilename is "ShareTo".
                     string pathToNewFile = Path.Combine(extPictures, newfilename + Path.GetExtension(attachmentUrl));
-                    bool parsebool = true;
+                    bool overwriteExisting = true;
 
                     // "ShareTo" keeps the URL's own file name and leaves gallery entries alone. It
                     // also reuses a file already on disk instead of downloading it again.
                     if (newfilename == "ShareTo")
                     {
                         pathToNewFile = Path.Combine(extPictures, Path.GetFileName(attachmentUrl));
-                        parsebool = false;
+                        overwriteExisting = false;
                     }       
-                    stlist.Add(pathToNewFile);
-                    if (parsebool)
+                    mainImagePaths.Add(pathToNewFile);
+                    if (overwriteExisting)
                     {
                         // Drops the gallery entry for a file about to be overwritten. The media
                         // scan in FinalCheck adds it back.
@@ -153,7 +153,7 @@ namespace TorriTec.Droid
                         GroupImagePath = Path.Combine(extPictures, GroupImageName);
                     }
 
-                    if (parsebool || !File.Exists(pathToNewFile))
+                    if (overwriteExisting || !File.Exists(pathToNewFile))
                     {
                         try
                         {
@@ -197,7 +197,7 @@ namespace TorriTec.Droid
                         var attachmentUrl = s[listnum];
 
                         string pathToNewFile = Path.Combine(extPictures, Path.GetFileName(attachmentUrl));
-                        stlistOther.Add(pathToNewFile);
+                        extraImagePaths.Add(pathToNewFile);
                         RemoveFromGalleryImage(pathToNewFile);
 
 
@@ -251,20 +251,20 @@ namespace TorriTec.Droid
             FileCompleteCount++;
             if (FileCompleteCount >= AllFileCount)
             {
-                for (var c = 0; c < stlist.Count; c++)
+                for (var c = 0; c < mainImagePaths.Count; c++)
                 {
-                    BroadCastingImage(stlist[c]);
+                    BroadCastingImage(mainImagePaths[c]);
 
                 }
-                for (var c = 0; c < stlistOther.Count; c++)
+                for (var c = 0; c < extraImagePaths.Count; c++)
                 {
-                    BroadCastingImage(stlistOther[c]);
+                    BroadCastingImage(extraImagePaths[c]);
 
                 }
 
                 // The group picture is built only after every download has finished, because it
                 // reads the main images from disk.
-                if (domode == 5 && !string.IsNullOrEmpty(GroupImagePath))
+                if (downloadMode == 5 && !string.IsNullOrEmpty(GroupImagePath))
                 {
                     GroupPicCreate(GroupImagePath, BackgroundPath);
                     BroadCastingImage(GroupImagePath);
@@ -272,7 +272,7 @@ namespace TorriTec.Droid
 
                 // Only main-image paths are reported. Extra images are scanned into the gallery
                 // but not listed.
-                OnFileDownloaded?.Invoke(this, new DownloadEventArgs(true, stlist.ToArray()));
+                OnFileDownloaded?.Invoke(this, new DownloadEventArgs(true, mainImagePaths.ToArray()));
 
                 
             }
@@ -454,7 +454,7 @@ namespace TorriTec.Droid
         /// </summary>
         private Bitmap CreateBlurredImage(Bitmap originalBitmap, int radius)
         {
-            Bitmap bitmapOriginal = Bitmap.CreateBitmap(originalBitmap);
+            Bitmap blurredBitmap = Bitmap.CreateBitmap(originalBitmap);
             RenderScript rs = RenderScript.Create(Android.App.Application.Context);
             Allocation allocIn = Allocation.CreateFromBitmap(rs, originalBitmap, Allocation.MipmapControl.MipmapFull, AllocationUsage.Script);
             Allocation allocOut = Allocation.CreateTyped(rs, allocIn.Type);
@@ -462,8 +462,8 @@ namespace TorriTec.Droid
             blurScript.SetInput(allocIn);
             blurScript.SetRadius(radius);
             blurScript.ForEach(allocOut);
-            allocOut.CopyTo(bitmapOriginal);
-            return bitmapOriginal;
+            allocOut.CopyTo(blurredBitmap);
+            return blurredBitmap;
         }
 
 
@@ -573,13 +573,13 @@ namespace TorriTec.Droid
                     // At most ten main images are placed, and extra images are never used. The
                     // layout follows this count even when entries are skipped below (non-".jpg"
                     // paths, failed decodes), leaving their cells empty.
-                    int setCount = Math.Min(stlist.Count, 10);
+                    int setCount = Math.Min(mainImagePaths.Count, 10);
 
                     for (var cc = 0; cc < setCount; cc++)
                     {
                         try
                         {
-                            string imageFile = stlist[cc];
+                            string imageFile = mainImagePaths[cc];
                             if (imageFile.ToLower().Contains(".jpg"))
                             {
 
@@ -596,31 +596,31 @@ namespace TorriTec.Droid
                                         double width = originalImage.GetBitmapInfo().Width;
                                         double height = originalImage.GetBitmapInfo().Height;
 
-                                        double width2 = width;
-                                        double height2 = height;
+                                        double fitWidth = width;
+                                        double fitHeight = height;
                                         // Shrinks the image to fit its cell and never enlarges it.
                                         // Example: 800×600 in a 500×625 cell is wider in ratio and
-                                        // wider than 500, so it becomes 500×375 at (Gl, Gt+125).
+                                        // wider than 500, so it becomes 500×375 at (Gl, Gt+124).
                                         // The result always fits, because an image wider in ratio
                                         // but no wider than the cell is already shorter than it.
                                         if (width / height > (double)Gw / Gh && width > Gw)
                                         {
-                                            width2 = Gw;
-                                            height2 = Gw / width * height;
+                                            fitWidth = Gw;
+                                            fitHeight = Gw / width * height;
                                         }
                                         else if (height > Gh)
                                         {
-                                            width2 = Gh / height * width;
-                                            height2 = Gh;
+                                            fitWidth = Gh / height * width;
+                                            fitHeight = Gh;
                                         }
 
 
 
-                                        int calwidth = (int)(Gl + (Gw / 2 - (width2 / (double)2)));
-                                        int calheight = (int)(Gt + (Gh / 2 - (height2 / (double)2)));
-                                        int setwidth = (int)width2;
-                                        int setheight = (int)height2;
-                                        int intVal = 5;
+                                        int left = (int)(Gl + (Gw / 2 - (fitWidth / 2)));
+                                        int top = (int)(Gt + (Gh / 2 - (fitHeight / 2)));
+                                        int setwidth = (int)fitWidth;
+                                        int setheight = (int)fitHeight;
+                                        int inset = 5;
 
                                         // For 2, 3 and 4 pictures some images are pushed against
                                         // an edge instead of centred. With 2, the first sits at
@@ -632,50 +632,50 @@ namespace TorriTec.Droid
                                         {
                                             if (cc == 0)
                                             {
-                                                calheight = Gt;
+                                                top = Gt;
                                             }
                                             if (cc == 1)
                                             {
-                                                calheight = Gh - setheight;
+                                                top = Gh - setheight;
                                             }
                                         }
                                         else if (setCount == 3)
                                         {
                                             if (cc == 0)
                                             {
-                                                calwidth = Gw - setwidth;
+                                                left = Gw - setwidth;
                                             }
                                             if (cc == 1)
                                             {
-                                                calwidth = Gl;
+                                                left = Gl;
                                             }
                                         }
                                         else if (setCount == 4)
                                         {
                                             if (cc == 0)
                                             {
-                                                calwidth = Gw - setwidth;
+                                                left = Gw - setwidth;
                                             }
                                             if (cc == 3)
                                             {
-                                                calwidth = Gl;
+                                                left = Gl;
                                             }
                                         }
 
-                                        Paint paintt = new Paint();
-                                        paintt.Color = Android.Graphics.Color.White;
-                                        paintt.SetStyle(Paint.Style.Fill);
+                                        Paint framePaint = new Paint();
+                                        framePaint.Color = Android.Graphics.Color.White;
+                                        framePaint.SetStyle(Paint.Style.Fill);
                                         // A white rectangle inset 1 px forms a frame. The picture
                                         // is shrunk by 10 px each way and drawn 5 px in, which
                                         // leaves a 4 px white border. Example: a 500×375 fit gives
                                         // a 498×373 frame and a 490×365 picture. A fit of 10 px or
                                         // less in either direction makes CreateScaledBitmap throw,
                                         // and that picture is skipped.
-                                        canvas.DrawRect(calwidth + 1, calheight + 1, (setwidth + calwidth - 1), (setheight + calheight - 1), paintt);
+                                        canvas.DrawRect(left + 1, top + 1, (setwidth + left - 1), (setheight + top - 1), framePaint);
 
-                                        using (Bitmap originalImageScaled = Bitmap.CreateScaledBitmap(originalImage, setwidth - (intVal * 2), setheight - (intVal * 2), true))
+                                        using (Bitmap originalImageScaled = Bitmap.CreateScaledBitmap(originalImage, setwidth - (inset * 2), setheight - (inset * 2), true))
                                         {
-                                            canvas.DrawBitmap(originalImageScaled, calwidth + intVal, calheight + intVal, null);
+                                            canvas.DrawBitmap(originalImageScaled, left + inset, top + inset, null);
                                         }
 
 

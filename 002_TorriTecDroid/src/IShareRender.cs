@@ -229,8 +229,7 @@ namespace TorriTec.Droid
 
                 foreach (ShareFileRequest multi in multirequest)
                 {
-                    var Muri = MyPlatform.GetShareableFileUri(multi.File.FullPath);
-                    ListUri.Add(Muri);
+                    ListUri.Add(MyPlatform.GetShareableFileUri(multi.File.FullPath));
                 }
 
                 sharingIntent.PutParcelableArrayListExtra(Intent.ExtraStream, ListUri);

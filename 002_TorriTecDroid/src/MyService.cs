@@ -19,7 +19,7 @@ namespace TorriTec.Droid
         /// <summary>
         /// Delay before the next check, in seconds: a minute for the first, then two hours.
         /// </summary>
-        private int mTimer = 60;
+        private int mTimerSeconds = 60;
 
         public override IBinder OnBind(Intent intent)
         {
@@ -36,8 +36,8 @@ namespace TorriTec.Droid
 
         public void DoWork()
         {
-            Xamarin.Forms.Device.StartTimer(System.TimeSpan.FromSeconds(mTimer), () => {
-                mTimer = 7200;
+            Xamarin.Forms.Device.StartTimer(System.TimeSpan.FromSeconds(mTimerSeconds), () => {
+                mTimerSeconds = 7200;
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                 {
 
@@ -50,9 +50,9 @@ namespace TorriTec.Droid
                     if (thisversion < getItems.LastVersion)
                     {
                         // NLastVersion holds the highest version already announced, so each
-                        // release is notified once; "0" means none yet.
+                        // release is notified once; 0 means none yet.
                         int myLastVersion = Preferences.Get("NLastVersion", 0);
-                        if (getItems.LastVersion > System.Convert.ToInt32(myLastVersion))
+                        if (getItems.LastVersion > myLastVersion)
                         {
                             var notificationManager = Xamarin.Forms.DependencyService.Get<INotificationManager>();
                             notificationManager.SendNotification("بروز رسانی نرم افزار", "آخرین نسخه " + getItems.LastVersionTitle + " از برنامه برای نصب آماده است\nلطفاً نسخه جدید را برای استفاده بهینه و برطرف شدن خطاهای احتمالی دانلود و نصب نمائید");
@@ -62,7 +62,6 @@ namespace TorriTec.Droid
 
                     if (getItems.PNotf != null)
                     {
-                        var PMsg = new System.Collections.ObjectModel.ObservableCollection<PinnedNotification>();
                         foreach (PinnedNotification pitm in getItems.PNotf)
                         {
                             string myPNotfID = Preferences.Get("NotfID", "0");
@@ -82,7 +81,7 @@ namespace TorriTec.Droid
                 });
 
                 // The timer keeps the interval it started with, so the next check gets a new one
-                // with mTimer's.
+                // with the delay now in mTimerSeconds.
                 DoWork();
                 return false;
             });
